@@ -1,0 +1,13 @@
+using System;
+
+namespace ASemanticTree
+{
+    [ASemanticTreeAttribute]
+    public class ASemanticTree
+    {
+    }
+
+    public class ASemanticTreeAttribute : Attribute
+    {
+    }
+}

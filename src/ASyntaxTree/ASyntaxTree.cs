@@ -1,0 +1,13 @@
+using System;
+
+namespace ASyntaxTree
+{
+    [ASyntaxTreeAttribute]
+    public class ASyntaxTree
+    {
+    }
+
+    public class ASyntaxTreeAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using System.Windows.Forms;
+using System;
+using CommonUnit;
+using GoToLineDialogUnit;
+using ReplaceDialogUnit;
+
+namespace AboutFormUnit_implementation______
+{
+    [AboutFormUnitImplementationAttribute]
+    public class AboutFormUnit_implementation______
+    {
+        public static void ShowAboutForm()
+        {
+        }
+    }
+
+    public class AboutFormUnitImplementationAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace CodeGen
+{
+    [CodeGenAttribute]
+    public class CodeGen
+    {
+    }
+
+    public class CodeGenAttribute : Attribute
+    {
+    }
+}

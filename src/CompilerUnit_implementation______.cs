@@ -1,0 +1,16 @@
+using System;
+
+namespace CompilerUnit_implementation______
+{
+    [CompilerUnitImplementationAttribute]
+    public class CompilerUnit_implementation______
+    {
+        public static void Initialize()
+        {
+        }
+    }
+
+    public class CompilerUnitImplementationAttribute : Attribute
+    {
+    }
+}

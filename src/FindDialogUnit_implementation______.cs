@@ -1,0 +1,20 @@
+using System.Windows.Forms;
+using System;
+using CommonUnit;
+using GoToLineDialogUnit;
+using ReplaceDialogUnit;
+
+namespace FindDialogUnit_implementation______
+{
+    [FindDialogUnitImplementationAttribute]
+    public class FindDialogUnit_implementation______
+    {
+        public static void OpenFindDialog()
+        {
+        }
+    }
+
+    public class FindDialogUnitImplementationAttribute : Attribute
+    {
+    }
+}

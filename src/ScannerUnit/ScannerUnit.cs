@@ -1,0 +1,13 @@
+using System;
+
+namespace ScannerUnit
+{
+    [ScannerUnitAttribute]
+    public class ScannerUnit
+    {
+    }
+
+    public class ScannerUnitAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace SyntaxAnalyze
+{
+    [SyntaxAnalyzeAttribute]
+    public class SyntaxAnalyze
+    {
+    }
+
+    public class SyntaxAnalyzeAttribute : Attribute
+    {
+    }
+}

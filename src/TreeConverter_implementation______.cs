@@ -1,0 +1,20 @@
+using System;
+
+namespace TreeConverter_implementation______
+{
+    [TreeConverterImplementationAttribute]
+    public class TreeConverter_implementation______
+    {
+        public static bool NoVoidOrNil(Type _type)
+        {
+			bool e = true;
+			
+			if (_type != typeof(void) && e && _type != null) return true;
+			else return false;
+        }
+    }
+
+    public class TreeConverterImplementationAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace CommonUnit {
+
+	public enum MessageType
+	{
+		Info,
+		Warning,
+		Error,
+	};
+}
