@@ -245,6 +245,13 @@ namespace GinCompiler
         public static void DoNothing()
         {
         }
+
+        [STAThread]
+        public static void Main()
+        {
+            InitializeModules();
+            RunCompiler();
+        }
     }
     public class ToolMarkerAttribute : System.Attribute { }
 }

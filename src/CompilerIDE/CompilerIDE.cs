@@ -9,6 +9,12 @@ namespace CompilerIDE
     {
     }
 
+    public delegate void RecentOpenFile(string FileName);
+
+    public delegate void AddStringCallback();
+
+    public delegate void ProcessExitCallback();
+
     public class CompilerIDEAttribute : Attribute
     {
     }

@@ -22,7 +22,7 @@ namespace ScannerUnit
 			this.codepage = codepage;
 			try
 			{
-				Reader = new StreamReader(fname, codepage);
+				Reader = new StreamReader(fname, codepage ?? Encoding.UTF8);
 			}
 			catch (FileNotFoundException)
 			{

@@ -162,12 +162,12 @@ namespace CodeGen
                     GenExpr(Expr.Operands[1], typeof(System.Int32));
                     switch ((int)(Expr as SIntegerOperation).Action)
                     {
-                        case (int)IntegerOperations.Division:
+                        case (int)IntegerOperations.DivisionInteger:
                             {
                                 Emitter.Emit(OpCodes.Div);
                                 break;
                             }
-                        case (int)IntegerOperations.Modulus:
+                        case (int)IntegerOperations.ModInteger:
                             {
                                 Emitter.Emit(OpCodes.Rem);
                                 break;
@@ -190,31 +190,31 @@ namespace CodeGen
                                 Emitter.Emit(OpCodes.Ceq);
                                 break;
                             }
-                        case (int)CompareOperations.NotEqual:
+                        case (int)CompareOperations.NoEqual:
                             {
                                 Emitter.Emit(OpCodes.Ceq);
                                 Emitter.Emit(OpCodes.Ldc_I4, 0);
                                 Emitter.Emit(OpCodes.Ceq);
                                 break;
                             }
-                        case (int)CompareOperations.Greater:
+                        case (int)CompareOperations.GreaterThan:
                             {
                                 Emitter.Emit(OpCodes.Cgt);
                                 break;
                             }
-                        case (int)CompareOperations.GreaterEqual:
+                        case (int)CompareOperations.GreaterThanOrEqual:
                             {
                                 Emitter.Emit(OpCodes.Clt);
                                 Emitter.Emit(OpCodes.Ldc_I4, 0);
                                 Emitter.Emit(OpCodes.Ceq);
                                 break;
                             }
-                        case (int)CompareOperations.Less:
+                        case (int)CompareOperations.LessThan:
                             {
                                 Emitter.Emit(OpCodes.Clt);
                                 break;
                             }
-                        case (int)CompareOperations.LessEqual:
+                        case (int)CompareOperations.LessThanOrEqual:
                             {
                                 Emitter.Emit(OpCodes.Cgt);
                                 Emitter.Emit(OpCodes.Ldc_I4, 0);
@@ -898,10 +898,10 @@ namespace CodeGen
             }
             foreach(TypeBuilder tb in typeBuilders)
                 tb.CreateType();
+            Modb.CreateGlobalFunctions();
             Asmb.Save(AsmbName.Name + ext);
 
 
-            Modb.CreateGlobalFunctions();
 
             SymbolTable = null;
             LabelSymbolTable = null;

@@ -183,7 +183,7 @@ namespace SyntaxAnalyze
                             ExprNode.Nodes.Add(Bracket);
                             break;
                         }
-                    case TokenKind.NULL:
+                    case TokenKind.CONST_NIL:
                         {
                             ExprNode.Nodes.Add(new ASyntaxTree.ConstantNullNodeExpr());
                             break;
@@ -202,28 +202,28 @@ namespace SyntaxAnalyze
                             ExprNode.Nodes.Add(Literal);
                             break;
                         }
-                    case TokenKind.REAL_KIND:
+                    case TokenKind.FLOAT_KIND:
                         {
                             var Literal = new ASyntaxTree.RealLiteral();
                             Literal.Value = (double)tokens[index].Data;
                             ExprNode.Nodes.Add(Literal);
                             break;
                         }
-                    case TokenKind.CHARACTER_KIND:
+                    case TokenKind.CHAR_KIND:
                         {
                             var Literal = new ASyntaxTree.CharLiteral();
                             Literal.Value = (int)tokens[index].Data;
                             ExprNode.Nodes.Add(Literal);
                             break;
                         }
-                    case TokenKind.KW_TRUE:
+                    case TokenKind.CONST_TRUE:
                         {
                             var Literal = new ASyntaxTree.BooleanLiteral();
                             Literal.Value = true;
                             ExprNode.Nodes.Add(Literal);
                             break;
                         }
-                    case TokenKind.KW_FALSE:
+                    case TokenKind.CONST_FALSE:
                         {
                             var Literal = new ASyntaxTree.BooleanLiteral();
                             Literal.Value = false;
@@ -258,84 +258,84 @@ namespace SyntaxAnalyze
                             ExprNode.Nodes.Add(Operation);
                             break;
                         }
-                    case TokenKind.KW_DIV:
+                    case TokenKind.INT_DIV_OP:
                         {
                             ASyntaxTree.IntegerOperation Operation = new ASyntaxTree.IntegerOperation();
                             Operation.Action = ASyntaxTree.IntegerOperations.DivisionInteger;
                             ExprNode.Nodes.Add(Operation);
                             break;
                         }
-                    case TokenKind.KW_MOD:
+                    case TokenKind.INT_MOD_OP:
                         {
                             ASyntaxTree.IntegerOperation Operation = new ASyntaxTree.IntegerOperation();
                             Operation.Action = ASyntaxTree.IntegerOperations.ModInteger;
                             ExprNode.Nodes.Add(Operation);
                             break;
                         }
-                    case TokenKind.KW_AND:
+                    case TokenKind.TK_LOGIC_AND:
                         {
                             ASyntaxTree.LogicalOperation Operation = new ASyntaxTree.LogicalOperation();
                             Operation.Action = ASyntaxTree.LogicalOperations.logic_and;
                             ExprNode.Nodes.Add(Operation);
                             break;
                         }
-                    case TokenKind.KW_OR:
+                    case TokenKind.TK_LOGIC_OR:
                         {
                             ASyntaxTree.LogicalOperation Operation = new ASyntaxTree.LogicalOperation();
                             Operation.Action = ASyntaxTree.LogicalOperations.logic_or;
                             ExprNode.Nodes.Add(Operation);
                             break;
                         }
-                    case TokenKind.KW_XOR:
+                    case TokenKind.TK_LOGIC_XOR:
                         {
                             ASyntaxTree.LogicalOperation Operation = new ASyntaxTree.LogicalOperation();
                             Operation.Action = ASyntaxTree.LogicalOperations.logic_xor;
                             ExprNode.Nodes.Add(Operation);
                             break;
                         }
-                    case TokenKind.KW_NOT:
+                    case TokenKind.TK_LOGIC_NOT:
                         {
                             ASyntaxTree.LogicalOperation Operation = new ASyntaxTree.LogicalOperation();
                             Operation.Action = ASyntaxTree.LogicalOperations.logic_not;
                             ExprNode.Nodes.Add(Operation);
                             break;
                         }
-                    case TokenKind.EQUAL:
+                    case TokenKind.TK_EQUAL:
                         {
                             ASyntaxTree.CompareOperation Operation = new ASyntaxTree.CompareOperation();
                             Operation.Action = ASyntaxTree.CompareOperations.Equal;
                             ExprNode.Nodes.Add(Operation);
                             break;
                         }
-                    case TokenKind.NO_EQUAL:
+                    case TokenKind.TK_NO_EQUAL:
                         {
                             ASyntaxTree.CompareOperation Operation = new ASyntaxTree.CompareOperation();
                             Operation.Action = ASyntaxTree.CompareOperations.NoEqual;
                             ExprNode.Nodes.Add(Operation);
                             break;
                         }
-                    case TokenKind.GREATER_THEN:
+                    case TokenKind.TK_GREATER_THAN:
                         {
                             ASyntaxTree.CompareOperation Operation = new ASyntaxTree.CompareOperation();
                             Operation.Action = ASyntaxTree.CompareOperations.GreaterThan;
                             ExprNode.Nodes.Add(Operation);
                             break;
                         }
-                    case TokenKind.GREATER_OR_EQUAL:
+                    case TokenKind.TK_GREATER_THAN_OR_EQUAL:
                         {
                             ASyntaxTree.CompareOperation Operation = new ASyntaxTree.CompareOperation();
                             Operation.Action = ASyntaxTree.CompareOperations.GreaterThanOrEqual;
                             ExprNode.Nodes.Add(Operation);
                             break;
                         }
-                    case TokenKind.LESS_THEN:
+                    case TokenKind.TK_LESS_THAN:
                         {
                             ASyntaxTree.CompareOperation Operation = new ASyntaxTree.CompareOperation();
                             Operation.Action = ASyntaxTree.CompareOperations.LessThan;
                             ExprNode.Nodes.Add(Operation);
                             break;
                         }
-                    case TokenKind.LESS_OR_EQUAL:
+                    case TokenKind.TK_LESS_THAN_OR_EQUAL:
                         {
                             ASyntaxTree.CompareOperation Operation = new ASyntaxTree.CompareOperation();
                             Operation.Action = ASyntaxTree.CompareOperations.LessThanOrEqual;
