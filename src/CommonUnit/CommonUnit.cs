@@ -65,6 +65,8 @@ namespace CommonUnit
             this.Name = Name;
             this.Value = Value;
             LocCopyFrom(Loc);
+            if (FileName == null) // директива командной строки относится к компилируемому файлу
+                FileName = CommonUnit.Options.SourceFile;
         }
     }
 

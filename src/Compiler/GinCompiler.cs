@@ -185,7 +185,7 @@ namespace GinCompiler
                 var refval = CmdLineDict["/reference"];
                 var refs = refval.Split(ReferenceSeparators = new Char[] { ',' });
                 foreach (var d in refs)
-                	CommonUnit.CommonUnit.Options.CompilerDirectives.Add(new CompilerDirective("reference", d.ToLower(), new Location()));
+                	CommonUnit.CommonUnit.Options.CompilerDirectives.Add(new CompilerDirective("reference", d, new Location()));
             }
 
             if (CmdLineDict.ContainsKey("/win32res"))
@@ -193,7 +193,7 @@ namespace GinCompiler
                 var winres = CmdLineDict["/win32res"];
                 var winress = winres.Split(Win32ResSeparators = new Char[] { ',' });
                 foreach (var d in winress)
-                	CommonUnit.CommonUnit.Options.CompilerDirectives.Add(new CompilerDirective("win32res", d.ToLower(), new Location()));
+                	CommonUnit.CommonUnit.Options.CompilerDirectives.Add(new CompilerDirective("win32res", d, new Location()));
             }
 
             if (CmdLineDict.ContainsKey("/res"))
@@ -201,7 +201,7 @@ namespace GinCompiler
                 var res = CmdLineDict["/res"];
                 var ress = res.Split(ResourceSeparators = new Char[] { ',' });
                 foreach (var d in ress)
-                	CommonUnit.CommonUnit.Options.CompilerDirectives.Add(new CompilerDirective("res", d.ToLower(), new Location()));
+                	CommonUnit.CommonUnit.Options.CompilerDirectives.Add(new CompilerDirective("res", d, new Location()));
             }
 
             if (CmdLineDict.ContainsKey("/gui"))

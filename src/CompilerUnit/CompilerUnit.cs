@@ -52,7 +52,6 @@ namespace CompilerUnit
         public bool Compile(MessageProc OutputProc)
         {
             CommonUnit.CommonUnit.OutputProc = OutputProc;
-            CommonUnit.CommonUnit.Options.CompilerDirectives.RemoveAll(d => d.FileName != null);
             try
             {
                 CompilerUnit.Scanner = new GScanner(CommonUnit.CommonUnit.Options.SourceFile, CommonUnit.CommonUnit.Options.DefineList);

@@ -29,7 +29,7 @@ namespace ScannerUnit
 				throw new Exception("Не найден файл " + fname);
 			}
 			Line = 1;
-			Column = 0;
+			Column = 1;
 		}
 
 		public int Peek()
@@ -41,10 +41,10 @@ namespace ScannerUnit
 		{
 			int ret = Reader.Read();
 			++Column;
-			if (ret == 13)
+			if (ret == 10)
 			{
 				++Line;
-				Column = 0;
+				Column = 1;
 			}
 
 			return ret;
@@ -82,7 +82,7 @@ namespace ScannerUnit
 			if (Name.ToLower() == "include")
 			{
 				SaveToPos = Pos;
-				Scan(Value);
+				Scan(Path.Combine(Path.GetDirectoryName(fname), Value));
 				SaveToPos = null;
 				res = true;
 			}
@@ -227,7 +227,7 @@ namespace ScannerUnit
 					sr.Read();
 					StringBuilder sb = new StringBuilder();
 					curr = (char)sr.Peek();
-					do
+					while (curr != '\'')
 					{
 						if (sr.Peek() == -1)
 							throw new ScannerException("Обнаружена незаканчивающаяся строка!", new TextPos(sr.Line, sr.Column));
@@ -235,7 +235,6 @@ namespace ScannerUnit
 						sr.Read();
 						curr = (char)sr.Peek();
 					}
-					while (curr != '\'');
 					sr.Read();
 					tk.Kind = TokenKind.STRING_KIND;
 					tk.Data = sb.ToString();
@@ -310,7 +309,7 @@ namespace ScannerUnit
 								throw new ScannerException("Обнаружен незаканчивающийся комментарий типа фигурные скобки", new TextPos(sr.Line, sr.Column));
 							if ((ushort)sr.Read() == (ushort)'/')
 								if ((ushort)sr.Read() == (ushort)'/')
-								while (sr.Peek() != -1 && sr.Read() != (ushort)'\r')
+								while (sr.Peek() != -1 && sr.Read() != (ushort)'\n')
 								{
 									if (sr.Peek() == -1)
 										throw new ScannerException("Обнаружен незаканчивающийся комментарий типа фигурные скобки", new TextPos(sr.Line, sr.Column));
@@ -372,7 +371,7 @@ namespace ScannerUnit
 							sr.Read();
 							if ((ushort)sr.Peek() == (ushort)'/')
 							{
-								while (sr.Peek() != -1 && sr.Read() != (ushort)'\r')
+								while (sr.Peek() != -1 && sr.Read() != (ushort)'\n')
 								{ }
 							}
 							else if ((ushort)sr.Peek() == (ushort)'=')

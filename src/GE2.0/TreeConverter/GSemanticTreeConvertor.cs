@@ -22,6 +22,7 @@ namespace TreeConverter
         internal List<string> LocalVars;
 
         internal Dictionary<string, SVariableNode> Variables;
+        internal Dictionary<string, SExprNode> Consts;
         internal Dictionary<FunctionNode, SFunctionNode> Methods;
 
         internal Dictionary<string, string> usesAliases;
@@ -91,6 +92,7 @@ namespace TreeConverter
 			LocalVars = new List<string>();
 
 			Variables = new Dictionary<string, SVariableNode>();
+			Consts = new Dictionary<string, SExprNode>();
 			Methods = new Dictionary<FunctionNode, SFunctionNode>();
 
 			usesAliases = new Dictionary<string, string>();
@@ -131,15 +133,17 @@ namespace TreeConverter
                             OtherMethods.Add(e);
                         foreach (SGlobalVarNode e in ug.SemanticTree.GlobalVarList)
                             VarToList(e.Name, e);
+                        foreach (KeyValuePair<string, SExprNode> kvp in ug.Consts)
+                            Consts[kvp.Key] = kvp.Value;
                         foreach (KeyValuePair<string, Type> kvp in ug.TypeList)
-                            TypeList.Add(kvp.Key, kvp.Value);
+                            TypeList[kvp.Key] = kvp.Value;
                     }
 				}
 			}
 			for (int iInd = 0; iInd <= SyntaxTree.Generic_Types.Count - 1; iInd++)
 			{
-				if (!TypeList.ContainsKey(SyntaxTree.Generic_Types[iInd].Name))
-					TypeList.Add(SyntaxTree.Generic_Types[iInd].Name, ConvertTypeExpressionNode(SyntaxTree.Generic_Types[iInd].Expr));
+				if (!TypeList.ContainsKey(SyntaxTree.Generic_Types[iInd].Name.ToLower()))
+					TypeList.Add(SyntaxTree.Generic_Types[iInd].Name.ToLower(), ConvertTypeExpressionNode(SyntaxTree.Generic_Types[iInd].Expr));
 				else
 				{
 					
@@ -156,6 +160,8 @@ namespace TreeConverter
 					throw new SemanticException(String.Format( "{0} не являеться namespace{1}ом", i.Key.ToString(), '\''), i.Key);
 				}
 			}
+            foreach (ConstNode c in SyntaxTree.Generic_Const)
+                Consts.Add(c.Name.ToLower(), ConvertExpressionNode(c.Expr));
             int generic_varsInd;
 			for (generic_varsInd = 0; generic_varsInd <= SyntaxTree.Generic_Vars.Count - 1; generic_varsInd++)
 			{
@@ -394,7 +400,7 @@ namespace TreeConverter
                 throw new SemanticException("Неизвестный идентификатор " + ln, Ident);
             // array access
             // индекс к массивама, и это точно массив
-            if ((Index.Count > 0) && (Ident.IdentList.Count == IdentParseIndex - 1))
+            if ((Index.Count > 0) && (Ident.IdentList.Count - 1 == IdentParseIndex))
                 if (stmt is SExprNode && isArray && TreeConverter_implementation______.TreeConverter_implementation______.NoVoidOrNil(((SExprNode)(stmt))._Type))
                     if (((SExprNode)(stmt))._Type.IsArray)
                     {
@@ -573,11 +579,15 @@ namespace TreeConverter
 			for (var i = 0; i <= f.Count - 1; i++)
 			{
 				Boolean ok;
-				if (f[i].ParametersType.Count == result.PassedParameters.Count)
+				List<TypeExpression> ParTypes = new List<TypeExpression>();
+				foreach (FunctionParameter par in f[i].ParametersType)
+					for (var n = 0; n < (par is FunctionParameterList ? ((FunctionParameterList)par).ParList.Count : 1); n++)
+						ParTypes.Add(par.TypeExpr);
+				if (ParTypes.Count == result.PassedParameters.Count)
 				{
 					ok = true;
-					for (var k = 0; k <= f[i].ParametersType.Count - 1; k++)
-						if (!ConvertTypeExpressionNode(f[i].ParametersType[k].TypeExpr).IsAssignableFrom(result.PassedParameters[k]._Type))
+					for (var k = 0; k <= ParTypes.Count - 1; k++)
+						if (!ConvertTypeExpressionNode(ParTypes[k]).IsAssignableFrom(result.PassedParameters[k]._Type))
 						{
 							ok = false;
 							break;
@@ -619,7 +629,21 @@ namespace TreeConverter
 					continue;
 				
 				if (Variables.ContainsKey(ln))
+				{
 					stmt = GetVar(ln, Ident); // ищем среди обьявленных переменных
+					if (Ident.IdentList.Count - 1 == i && Ident.SquareBracketList.Count > 0 && ((SExprNode)stmt)._Type.IsArray)
+					{ // индекс к переменной-массиву
+						SArrayElemNode arr = new SArrayElemNode();
+						arr.Arr = (SExprNode)stmt;
+						arr.Index = new List<SExprNode>();
+						foreach (ExpressionNode e in Ident.SquareBracketList)
+							arr.Index.Add(ConvertExpressionNode(e));
+						arr._Type = arr.Arr._Type.GetElementType();
+						stmt = arr;
+					}
+				}
+				else if (Consts.ContainsKey(ln))
+					stmt = Consts[ln];
 				else if (SelfFunctionExist(ln)) // ищем в функциях данного туда
 				{
 					if (Ident.IdentList.Count - 1 == (i)) // если это последний идентификатор
@@ -1154,7 +1178,7 @@ namespace TreeConverter
                                                                 STryNode stryn = new STryNode();
                                                                 stryn.TryStatements = ConvertStatementNode(tryn.TryStatements);
                                                                 stryn.ExceptionFilters = new List<SExceptionFilterNode>();
-                                                                foreach (ExceptionFilterNode exFL in tryn.ExceptionFilters)
+                                                                foreach (ExceptionFilterNode exFL in tryn.ExceptionFilters ?? new List<ExceptionFilterNode>())
                                                                 {
                                                                     SExceptionFilterNode sfwn = new SExceptionFilterNode();
                                                                     sfwn.ExceptionType = ConvertTypeExpressionNode(exFL.ExceptionType);

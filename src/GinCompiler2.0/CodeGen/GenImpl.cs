@@ -28,6 +28,9 @@ namespace CodeGen
 
         internal void GenUnit(SUnitTree UnitTree)
         {
+            // модуль, используемый несколькими модулями (как SystemUnit), генерируется один раз
+            if (typeBuilders.Exists(tb => tb.FullName == UnitTree.UnitName + "." + UnitTree.UnitName))
+                return;
             for (int i = 0; i <= UnitTree.UsedUnits.Count - 1; i++)
             {
                 GenUnit(UnitTree.UsedUnits[i] as SUnitTree);
@@ -62,11 +65,11 @@ namespace CodeGen
         internal void MarkSequencePoint(ILGenerator il, string fname, int BeginLine, int BeginColumn, int EndLine, int EndColumn)
         {
             if (docs.ContainsKey(fname))
-                il.MarkSequencePoint(docs[fname], BeginLine + 1, BeginColumn, EndLine + 1, EndColumn);
+                il.MarkSequencePoint(docs[fname], BeginLine, BeginColumn, EndLine, EndColumn);
             else
             {
                 docs.Add(fname, Modb.DefineDocument(fname, SymDocumentType.Text, SymLanguageType.Pascal, SymLanguageVendor.Microsoft));
-                il.MarkSequencePoint(docs[fname], BeginLine + 1, BeginColumn, EndLine + 1, EndColumn);
+                il.MarkSequencePoint(docs[fname], BeginLine, BeginColumn, EndLine, EndColumn);
             }
         }
 
@@ -428,7 +431,7 @@ namespace CodeGen
 
         internal void GenStmt(SStmtNode Stmt, bool AsExpr)
         {
-            if (CommonUnit.CommonUnit.Options.Debug)
+            if (CommonUnit.CommonUnit.Options.Debug && Stmt.FileName != null) // у вложенных узлов выражений нет позиции
                 MarkSequencePoint(Emitter, Stmt.FileName, Stmt.BeginLine, Stmt.BeginColumn, Stmt.EndLine, Stmt.EndColumn);
             if (Stmt is SStmtListNode)
             {
@@ -515,7 +518,10 @@ namespace CodeGen
             else if (Stmt is SDotNode)
             {
                 SDotNode DotNode = (SDotNode)Stmt;
+                // член значимого типа вызывается по адресу переменной; сам узел переменной общий для всех её чтений
+                DotNode.FirstStmt.IsDotExpr = DotNode.FirstStmt._Type.IsValueType;
                 GenExpr(DotNode.FirstStmt, DotNode.FirstStmt._Type);
+                DotNode.FirstStmt.IsDotExpr = false;
                 GenStmt(DotNode.SecondStmt, AsExpr);
             }
             else if (Stmt is SCallFunctionNode)
@@ -827,7 +833,10 @@ namespace CodeGen
             Initialize();
             AsmbName = new AssemblyName(Path.GetFileNameWithoutExtension(ModuleName));
             Asmb = Thread.GetDomain().DefineDynamicAssembly(AsmbName, AssemblyBuilderAccess.Save);
-            
+            // без /optimize отладочная сборка запрещает JIT-оптимизацию, как у компиляторов .NET
+            if (CommonUnit.CommonUnit.Options.Debug && !CommonUnit.CommonUnit.Options.Optimize)
+                Asmb.SetCustomAttribute(new CustomAttributeBuilder(typeof(System.Diagnostics.DebuggableAttribute).GetConstructor(new Type[] { typeof(System.Diagnostics.DebuggableAttribute.DebuggingModes) }),
+                    new object[] { System.Diagnostics.DebuggableAttribute.DebuggingModes.Default | System.Diagnostics.DebuggableAttribute.DebuggingModes.DisableOptimizations }));
 
             bool ExistWin32res = false;
             bool ExistRes = false;

@@ -830,6 +830,7 @@ namespace SyntaxAnalyze
             }
             if (ret != null)
             {
+                ret.FileName = fname;
                 ret.DefineBeginPos(tstart);
                 ret.DefineEndPos(tokens[index - 1].EndLine,tokens[index-1].EndColumn);
             }

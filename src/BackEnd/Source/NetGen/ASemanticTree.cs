@@ -48,7 +48,6 @@ namespace ASemanticTree
 
         internal void SetFirstStmt(SExprNode value)
         {
-            value.IsDotExpr = true;
             _FirstStmt = value;
         }
 
