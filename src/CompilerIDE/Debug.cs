@@ -30,7 +30,7 @@ public class Debug {
 				programProcess.StartInfo.CreateNoWindow = true;
 				programProcess.StartInfo.RedirectStandardOutput = true;
 				programProcess.StartInfo.RedirectStandardInput = true;
-				programProcess.StartInfo.StandardOutputEncoding = System.Text.Encoding.GetEncoding(866);
+				programProcess.StartInfo.StandardOutputEncoding = System.Console.OutputEncoding;
 				programProcess.OutputDataReceived += new DataReceivedEventHandler(this.OnReceiveOutputMessage);
 				if (PABCSystem.PABCSystem.FileExists(programFileName)) {
 					Result = programProcess.Start();
