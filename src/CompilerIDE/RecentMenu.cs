@@ -28,6 +28,8 @@ public class RecentMenu : ToolStripMenuItem {
 				"\\" + RecentFilesKey, true);
 		if (RecentKey != null) {
 			string[] ValueNames = RecentKey.GetValueNames();
+			// порядок имён реестр не хранит: по номеру, в котором их записал Save
+			Array.Sort(ValueNames, (x, y) => PABCSystem.PABCSystem.StrToInt(x.Substring(FilesName.Length)) - PABCSystem.PABCSystem.StrToInt(y.Substring(FilesName.Length)));
 			for (int i = (ValueNames.Length - 1), _for_end__ = 0; i >= _for_end__; i--) {
 				string OneRecent = ((string)(RecentKey.GetValue(ValueNames[i])));
 				AddFile(OneRecent);

@@ -132,7 +132,13 @@ namespace ICSharpCode.TextEditor
         public TextLocation Position
         {
             get { return Editor.Document.OffsetToPosition(Offset); }
-            set { Editor.Box.Select(Editor.Document.PositionToOffset(value), 0); }
+            set
+            {
+                // каретка в начале выделения его не снимает
+                int offset = Editor.Document.PositionToOffset(value);
+                if (offset != Editor.Box.SelectionStart)
+                    Editor.Box.Select(offset, 0);
+            }
         }
 
         public int Line
