@@ -434,6 +434,7 @@ namespace CompilerIDE
 			RegistryKey regKey = Registry.CurrentUser.OpenSubKey(@"Software\GinCompiler");
 			if (regKey==null)
 				return;
+			form.StartPosition = FormStartPosition.Manual;
 			form.Left = PABCSystem.PABCSystem.StrToInt(regKey.GetValue("Left").ToString());
 			form.Top = PABCSystem.PABCSystem.StrToInt(regKey.GetValue("Top").ToString());
 			form.Width = PABCSystem.PABCSystem.StrToInt(regKey.GetValue("Width").ToString());
@@ -584,6 +585,17 @@ namespace CompilerIDE
 				miFile, miEdit, miView, miProgram, miOptions, miHelp
 								  });
 			form.Controls.Add(editorFormMainMenu);
+			// Mono теряет клавиши, переданные конструктору ToolStripMenuItem
+			miOpen.ShortcutKeys = Keys.Control | Keys.O;
+			miSave.ShortcutKeys = Keys.Control | Keys.S;
+			miFind.ShortcutKeys = Keys.Control | Keys.F;
+			miFindNext.ShortcutKeys = Keys.Control | Keys.L;
+			miReplace.ShortcutKeys = Keys.Control | Keys.R;
+			miGoToLine.ShortcutKeys = Keys.Control | Keys.G;
+			miBottomPanel.ShortcutKeys = Keys.F5;
+			miStart.ShortcutKeys = Keys.F9;
+			miStop.ShortcutKeys = Keys.Control | Keys.F2;
+			miCompile.ShortcutKeys = Keys.Control | Keys.F9;
 			form.LoadParameters();
 			if (miRecentMenu.RecentFiles.Count > 0)
 				form.OpenFile(miRecentMenu.RecentFiles[0]);

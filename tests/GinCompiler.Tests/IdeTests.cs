@@ -99,7 +99,7 @@ public class IdeTests : IDisposable
         form = NewForm();
         Assert.Equal(a, form.editor.FileName);
         Assert.Equal(new string[] { a, Path.Combine(dir, "b.pas") }, new string[] { form.miRecentMenu.RecentFiles[0], form.miRecentMenu.RecentFiles[1] });
-        Assert.Equal(new Size(700, 500), form.Size);
+        Assert.Equal(new Rectangle(30, 40, 700, 500), form.Bounds);
     }
 
     [Fact]
@@ -171,9 +171,10 @@ public class IdeTests : IDisposable
     }
 
     [Fact]
-    public void BottomPanelHidesAndShows()
+    public void BottomPanelHidesAndShowsOnF5()
     {
-        form.BottomPanelVisible_Click(null, null);
+        Message key = Message.Create(form.editor.Box.Handle, 0x100 /* WM_KEYDOWN */, (IntPtr)Keys.F5, IntPtr.Zero);
+        Assert.True(form.editor.Box.PreProcessMessage(ref key));
         Assert.False(form.outputControlTab.Visible);
         form.BottomPanelVisible_Click(null, null);
         Assert.True(form.outputControlTab.Visible);
