@@ -17,16 +17,10 @@ namespace FindDialogUnit
         internal TextBox FindTextBox;
         internal CheckBox MatchCaseBox;
         internal Button FindButton;
-        internal Button CancelButton;
 
         internal void FindButton_Click(object sender, EventArgs args)
         {
             FindEvent(FindTextBox.Text, MatchCaseBox.Checked);
-            this.Close();
-        }
-
-        internal void CancelButton_Click(object sender, EventArgs args)
-        {
             this.Close();
         }
 
@@ -56,11 +50,12 @@ namespace FindDialogUnit
             FindButton.Location = new System.Drawing.Point(255, 8);
             FindButton.Click += new EventHandler(this.FindButton_Click);
             this.Controls.Add(FindButton);
-            CancelButton = new Button();
-            CancelButton.Text = "Отмена";
-            CancelButton.Location = new System.Drawing.Point(255, 40);
-            CancelButton.Click += new EventHandler(this.CancelButton_Click);
-            this.Controls.Add(CancelButton);
+            Button Cancel = new Button();
+            Cancel.Text = "Отмена";
+            Cancel.Location = new System.Drawing.Point(255, 40);
+            Cancel.DialogResult = DialogResult.Cancel;
+            this.Controls.Add(Cancel);
+            this.CancelButton = Cancel;
             this.AcceptButton = FindButton;
         }
 

@@ -14,7 +14,6 @@ namespace GoToLineDialogUnit
         internal NumericUpDown LineBox;
         internal Label LineLabel;
         internal Button OKButton;
-        internal Button CancelButton;
 
         public int Line
         {
@@ -53,11 +52,12 @@ namespace GoToLineDialogUnit
             OKButton.DialogResult = DialogResult.OK;
             OKButton.Location = new System.Drawing.Point(79, 60);
             this.Controls.Add(OKButton);
-            CancelButton = new Button();
-            CancelButton.Text = "Отмена";
-            CancelButton.DialogResult = DialogResult.Cancel;
-            CancelButton.Location = new System.Drawing.Point(160, 60);
-            this.Controls.Add(CancelButton);
+            Button Cancel = new Button();
+            Cancel.Text = "Отмена";
+            Cancel.DialogResult = DialogResult.Cancel;
+            Cancel.Location = new System.Drawing.Point(160, 60);
+            this.Controls.Add(Cancel);
+            this.CancelButton = Cancel;
             this.AcceptButton = OKButton;
             LineCount = 1;
         }

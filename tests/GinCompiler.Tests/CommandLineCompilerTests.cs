@@ -132,12 +132,13 @@ end."));
     [Fact]
     public void DotNetMembersObjectsAndArrays()
     {
-        Assert.Equal(Gin.Lines("x", 7, 3, "ABC", 42, 42, "xy", 30, 5, 9, "System.String", 4, "True"), Gin.CompileAndRun(@"program Net;
+        Assert.Equal(Gin.Lines("x", 7, 1, 3, "ABC", 42, 42, "xy", 30, 5, 9, "System.String", 4, "True"), Gin.CompileAndRun(@"program Net;
 uses System, Txt = System.Text;
 type IntArr = array of integer;
 begin
   Console.WriteLine('x');
   print Math.Max(3, 7);
+  print Environment.NewLine.Length;
   var s := 'abc';
   print s.Length;
   print s.ToUpper();

@@ -196,20 +196,30 @@ public class IdeTests : IDisposable
     }
 
     [Fact]
-    public void RunShowsOutputTakesInputAndStops()
+    public void RunShowsOutputAndTakesInput()
     {
-        form.OpenFile(NewFile("io.pas", "uses System;\nbegin\n  print 'name?';\n  print 'hi ' + Console.ReadLine();\n  Console.ReadLine();\nend.\n"));
+        form.OpenFile(NewFile("io.pas", "uses System;\nbegin\n  print 'name?';\n  print 'hi ' + Console.ReadLine();\nend.\n"));
         Assert.False(form.miStop.Enabled);
         form.Start_Click(null, null);
         Assert.True(form.miStop.Enabled && form.stopButton.Enabled);
         Pump(() => form.outputList.Text.Contains("name?"));
         form.input.Text = "Ann";
         form.InputEnterBtn_Click(null, null);
-        Pump(() => form.outputList.Text.Contains("hi Ann"));
+        Pump(() => !form.miStop.Enabled && form.outputList.Text.Contains("hi Ann"));
         Assert.Equal("name?\nhi Ann", form.outputList.Text.Replace("\r", "").Trim());
         Assert.Equal(form.programOutputTab, form.outputControlTab.SelectedTab);
+        Assert.False(form.miStop.Enabled || form.stopButton.Enabled);
+    }
+
+    [Fact]
+    public void StopKillsTheRunningProgram()
+    {
+        form.OpenFile(NewFile("wait.pas", "begin\n  System.Console.ReadLine();\nend.\n"));
+        form.Start_Click(null, null);
+        bool exited = false;
+        form.debuger.programProcess.Exited += (s, e) => exited = true; // после обработчика IDE
         form.Stop_Click(null, null);
-        Pump(() => form.debuger.programProcess.HasExited);
+        Pump(() => exited);
         Assert.True(form.debuger.programProcess.HasExited);
         Assert.False(form.miStop.Enabled || form.stopButton.Enabled);
     }
