@@ -132,7 +132,7 @@ end."));
     [Fact]
     public void DotNetMembersObjectsAndArrays()
     {
-        Assert.Equal(Gin.Lines("x", 7, 1, 3, "ABC", 42, 42, "xy", 30, 5, 9, "System.String", 4, "True"), Gin.CompileAndRun(@"program Net;
+        Assert.Equal(Gin.Lines("x", 7, 1, 3, "ABC", "b", 42, 42, "xy", 30, 5, 9, "System.String", 4, "True"), Gin.CompileAndRun(@"program Net;
 uses System, Txt = System.Text;
 type IntArr = array of integer;
 begin
@@ -142,6 +142,7 @@ begin
   var s := 'abc';
   print s.Length;
   print s.ToUpper();
+  print s.ToCharArray()[1];
   var i := 42;
   print i.ToString();
   print i;
