@@ -25,7 +25,7 @@ namespace ICSharpCode.TextEditor
     {
         internal RichTextBox Box;
         internal SyntaxMode Highlighting;
-        internal bool Highlighting_now;
+        internal bool Colouring;
         public string FileName;
         public DefaultDocument Document;
         public TextAreaControl ActiveTextAreaControl;
@@ -65,9 +65,9 @@ namespace ICSharpCode.TextEditor
         // ключевые слова режима подсветки окрашиваются его цветом
         internal void Highlight(object sender, EventArgs args)
         {
-            if (Highlighting == null || Highlighting_now)
+            if (Highlighting == null || Colouring)
                 return;
-            Highlighting_now = true;
+            Colouring = true;
             int start = Box.SelectionStart, length = Box.SelectionLength;
             Box.SelectAll();
             Box.SelectionColor = Box.ForeColor;
@@ -77,7 +77,7 @@ namespace ICSharpCode.TextEditor
                 Box.SelectionColor = Highlighting.Color;
             }
             Box.Select(start, length);
-            Highlighting_now = false;
+            Colouring = false;
         }
     }
 
@@ -120,7 +120,7 @@ namespace ICSharpCode.TextEditor
 
         internal void OnSelectionChanged(object sender, EventArgs args)
         {
-            if (PositionChanged != null && !Editor.Highlighting_now)
+            if (PositionChanged != null && !Editor.Colouring)
                 PositionChanged(this, args);
         }
 

@@ -84,12 +84,9 @@ namespace PABCSystem
             return File.Exists(name);
         }
 
-        public static bool DeleteFile(string name)
+        public static void DeleteFile(string name)
         {
-            if (!File.Exists(name))
-                return false;
             File.Delete(name);
-            return true;
         }
 
         // ресурс программы: заглушка собрана в саму программу, которая и есть запущенная сборка
