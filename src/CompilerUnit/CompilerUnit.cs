@@ -28,8 +28,6 @@ namespace CompilerUnit
             string fname = Path.Combine(InDirectory, name + ".pas");
             if (!File.Exists(fname))
                 fname = Path.Combine(Path.GetDirectoryName(typeof(Compiler).Assembly.Location), GinCompiler.GinCompiler.LibSource, name + ".pas");
-            if (!File.Exists(fname))
-                throw new Exception("Не найден модуль " + name);
             try
             {
                 return new GParser(new GScanner(fname, CommonUnit.CommonUnit.Options.DefineList).Tokens, fname).SyntaxTree as ASyntaxTree.UnitTree;

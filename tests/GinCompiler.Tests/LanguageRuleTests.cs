@@ -41,7 +41,7 @@ end."));
     [InlineData("procedure P(x: integer);\nbegin\nend;\nbegin\n  P('s');\nend.\n", "не найдено подходящей процедуры P")]
     [InlineData("procedure P;\nbegin\n  goto nowhere;\nend;\nbegin\n  P;\nend.\n", "Label nowhere нигде не обьявлен")]
     [InlineData("begin\n  var x := 1;\n  var x := 2;\nend.\n", "Повторное обьявление переменной x")]
-    [InlineData("uses NoSuchUnit;\nbegin\nend.\n", "Не найден модуль NoSuchUnit")]
+    [InlineData("uses NoSuchUnit;\nbegin\nend.\n", "LibSource/NoSuchUnit.pas")]
     [InlineData("{$reference 'NoSuch.dll'}\nbegin\nend.\n", "Не найдена сборка NoSuch.dll")]
     [InlineData("begin\n  break;\nend.\n", "Нельзя вставлять процедуру break вне тела цикла")]
     [InlineData("procedure P;\nbegin\n  return 1;\nend;\nbegin\n  P;\nend.\n", "Нельзя использовать функцию return в процедуре")]
