@@ -270,6 +270,7 @@ namespace CompilerIDE
 			Compiler Comp = new Compiler();
 			CommonUnit.CommonUnit.Options.SourceFile = editor.FileName;
 			CommonUnit.CommonUnit.Options.OutFile = Path.ChangeExtension(editor.FileName, ".exe");
+			CommonUnit.CommonUnit.Options.CompilerDirectives.Clear(); // директивы только из компилируемых исходников
 			b = Comp.Compile(new CommonUnit.MessageProc(form.WriteCompilerMessage));
 			return b;
 		}

@@ -29,6 +29,7 @@ public class SettingsForm : Form {
 				
 				if (Visible) {
 					GenDebugInfo.Checked = CommonUnit.CommonUnit.Options.Debug;
+					Optimize.Checked = CommonUnit.CommonUnit.Options.Optimize;
 				}
 			}
 			

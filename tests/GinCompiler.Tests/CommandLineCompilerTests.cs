@@ -108,7 +108,7 @@ end."));
     [Fact]
     public void ProceduresAndFunctionsWithParametersResultReturnAndRecursion()
     {
-        Assert.Equal(Gin.Lines(120, "sum=5", "Hello, world"), Gin.CompileAndRun(@"program Funcs;
+        Assert.Equal(Gin.Lines(120, "sum=5", "Hello, world", 12, 10), Gin.CompileAndRun(@"program Funcs;
 function Fact(n: integer): integer;
 begin
   if n <= 1 then result := 1 else result := n * Fact(n - 1);
@@ -122,19 +122,33 @@ procedure Hello(name: string);
 begin
   print 'Hello, ' + name;
 end;
+function Twice(x: integer): integer;
+begin
+  for var i := 1 to 1 do result := x * 2;
+end;
+function Quad(x: integer): integer;
+begin
+  result := Twice(Twice(x));
+end;
 begin
   print Fact(5);
   print Sum(2, 3, 'sum=');
   Hello('world');
+  var i := 3;
+  print Quad(i);
+  var x := 5;
+  print Twice(x);
 end."));
     }
 
     [Fact]
     public void DotNetMembersObjectsAndArrays()
     {
-        Assert.Equal(Gin.Lines("x", 7, 1, 3, "ABC", "b", 42, 42, "xy", 30, 5, 9, "System.String", 4, "True"), Gin.CompileAndRun(@"program Net;
+        Assert.Equal(Gin.Lines("x", 7, 1, 3, "ABC", "b", 42, 42, "xy", 30, 5, 9, "System.String", 4, "True",
+            "3 + 4 = 7", 1, "5 элементов", "True", "7!", 314, 2147483647, 9), Gin.CompileAndRun(@"program Net;
 uses System, Txt = System.Text;
 type IntArr = array of integer;
+var g: integer;
 begin
   Console.WriteLine('x');
   print Math.Max(3, 7);
@@ -163,13 +177,23 @@ begin
   var o: Object;
   o := nil;
   print o = nil;
+  Console.WriteLine('{0} + {1} = {2}', 3, i - 38, 7);
+  print new Collections.DictionaryEntry(1, 'v').Key;
+  print a.Length.ToString() + ' элементов';
+  print DateTime.Now.Year > 2000;
+  g := 7;
+  print g.ToString() + '!';
+  print Math.Round(Math.PI * 100);
+  print Int32.MaxValue;
+  Console.ForegroundColor := ConsoleColor.Blue;
+  print Convert.ToInt32(ConsoleColor.Blue);
 end."));
     }
 
     [Fact]
     public void ExceptionsAreCaughtFinallyRunsAndRaiseThrows()
     {
-        Assert.Equal(Gin.Lines("boom", "in try", "in finally", "div by zero"), Gin.CompileAndRun(@"program Exc;
+        Assert.Equal(Gin.Lines("boom", "in try", "in finally", "div by zero", "index"), Gin.CompileAndRun(@"program Exc;
 uses System;
 begin
   try
@@ -187,6 +211,15 @@ begin
     print 1 div z;
   except
     on e: DivideByZeroException do print 'div by zero';
+  end;
+  try
+    var a := new array[2] of integer;
+    a[5] := 1;
+  except
+    on e: DivideByZeroException do
+      print 'div by zero';
+    on e: IndexOutOfRangeException do
+      print 'index';
   end;
 end."));
     }
@@ -292,7 +325,7 @@ end.", options: o => o.DefineList.Add("bar"));
     }
 
     // поле Subsystem PE-заголовка: 2 - windows, 3 - console
-    static int Subsystem(string exe)
+    internal static int Subsystem(string exe)
     {
         byte[] pe = File.ReadAllBytes(exe);
         return BitConverter.ToUInt16(pe, BitConverter.ToInt32(pe, 0x3C) + 0x5C);
@@ -356,6 +389,8 @@ end.", options: o => o.DefineList.Add("bar"));
     [InlineData("begin\n  var x := 1\n  print x;\nend.\n", 3, 3, "ожидалось \";\"")]
     [InlineData("begin\n  var x := 1;\n  x := y + 1;\nend.\n", 3, 8, "Неизвестный идентификатор y")]
     [InlineData("begin\n  print 1;\nend.\n{$apptype gui}\n", 4, 1, "ожидалось значение \"windows\" или \"console\"")]
+    [InlineData("function F: integer;\nbegin\n  result := k;\nend;\nbegin\n  var k := 1;\n  print F;\nend.\n", 3, 13, "Неизвестный идентификатор k")]
+    [InlineData("begin\n  raise 'oops';\nend.\n", 2, 9, "Тип исключения должен быть System.Exception или его потомком")]
     public void ErrorsNameTheFileLineAndColumn(string source, int line, int column, string message)
     {
         Gin.Result r = Gin.Compile(source);

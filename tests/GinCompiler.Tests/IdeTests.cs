@@ -196,6 +196,17 @@ public class IdeTests : IDisposable
     }
 
     [Fact]
+    public void EachCompileTakesTheDirectivesOfItsOwnSource()
+    {
+        form.OpenFile(NewFile("win.pas", "{$apptype windows}\nbegin\nend.\n"));
+        form.Compile_Click(null, null);
+        Assert.Equal(2, CommandLineCompilerTests.Subsystem(Path.Combine(dir, "win.exe")));
+        form.OpenFile(NewFile("con.pas", "begin\nend.\n"));
+        form.Compile_Click(null, null);
+        Assert.Equal(3, CommandLineCompilerTests.Subsystem(Path.Combine(dir, "con.exe")));
+    }
+
+    [Fact]
     public void RunShowsOutputAndTakesInput()
     {
         form.OpenFile(NewFile("io.pas", "uses System;\nbegin\n  print 'name?';\n  print 'hi ' + Console.ReadLine();\nend.\n"));
@@ -252,6 +263,14 @@ public class IdeTests : IDisposable
         });
         form.Settings_Click(null, null);
         Assert.False(CommonUnit.CommonUnit.Options.Debug || CommonUnit.CommonUnit.Options.Optimize);
+        bool ticked = true;
+        WhenShown(() =>
+        {
+            ticked = form.settingsFrm.GenDebugInfo.Checked || form.settingsFrm.Optimize.Checked;
+            form.settingsFrm.CancelButton_Click(null, null);
+        });
+        form.Settings_Click(null, null);
+        Assert.False(ticked);
         WhenShown(() =>
         {
             form.settingsFrm.GenDebugInfo.Checked = true;

@@ -40,6 +40,7 @@ end."));
     [InlineData("type T = integer;\ntype t = real;\nbegin\nend.\n", "повторное обьявление t")]
     [InlineData("procedure P(x: integer);\nbegin\nend;\nbegin\n  P('s');\nend.\n", "не найдено подходящей процедуры P")]
     [InlineData("procedure P;\nbegin\n  goto nowhere;\nend;\nbegin\n  P;\nend.\n", "Label nowhere нигде не обьявлен")]
+    [InlineData("procedure P;\nbegin\nend;\nbegin\n  goto nowhere;\n  P;\nend.\n", "Label nowhere нигде не обьявлен")]
     [InlineData("begin\n  var x := 1;\n  var x := 2;\nend.\n", "Повторное обьявление переменной x")]
     [InlineData("uses NoSuchUnit;\nbegin\nend.\n", "LibSource/NoSuchUnit.pas")]
     [InlineData("{$reference 'NoSuch.dll'}\nbegin\nend.\n", "Не найдена сборка NoSuch.dll")]

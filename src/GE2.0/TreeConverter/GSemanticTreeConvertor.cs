@@ -383,6 +383,24 @@ namespace TreeConverter
                     MemberInfo[] flds = t.GetMembers(BindingFlags.Public | BindingFlags.Static);
                     Type typ = t;
                     MemberInfo[] br = typ.GetMember(IdentName);
+                    if (br.Length == 1 && br[0] is FieldInfo && ((FieldInfo)br[0]).IsLiteral)
+                    { // константа (член перечисления, const) даёт своё значение
+                        object value = ((FieldInfo)br[0]).GetRawConstantValue();
+                        if (value is double)
+                        {
+                            SRealLiteral realValue = new SRealLiteral();
+                            realValue.Value = (double)value;
+                            stmt = realValue;
+                        }
+                        else
+                        {
+                            SIntegerLiteral intValue = new SIntegerLiteral();
+                            intValue.Value = Convert.ToInt32(value);
+                            stmt = intValue;
+                        }
+                        ((SExprNode)stmt)._Type = ((FieldInfo)br[0]).FieldType;
+                    }
+                    else
                     if (br.Length == 1)
                     for (var i = 0; i <= flds.Length - 1; i++)
                     {
@@ -954,7 +972,7 @@ namespace TreeConverter
                                 {
                                     result = new SRaiseNode();
                                     ((SRaiseNode)(result)).Expr = ConvertExpressionNode(((RaiseNode)Stmt).Expr);
-                                    if (typeof(Exception).IsSubclassOf(((SRaiseNode)(result)).Expr._Type))
+                                    if (!typeof(Exception).IsAssignableFrom(((SRaiseNode)(result)).Expr._Type))
                                         throw new SemanticException("Тип исключения должен быть System.Exception или его потомком", ((RaiseNode)Stmt).Expr);
                                 }
                             else
@@ -1213,10 +1231,18 @@ namespace TreeConverter
             else
                 result.ReturnType = typeof(void);
             result.ParametersType = new List<SParameterNode>();
+            List<string> savedLabelsName = LabelsName;
+            List<SLabelNode> savedLabels = Labels;
             LabelsName = new List<string>();
             Labels = new List<SLabelNode>();
             List<string> savedLocalVars = LocalVars;
             LocalVars = new List<string>();
+            // функция видит только глобальные имена, а не локальные имена вызывающей
+            Dictionary<string, SVariableNode> savedVariables = Variables;
+            Variables = new Dictionary<string, SVariableNode>();
+            foreach (KeyValuePair<string, SVariableNode> kvp in savedVariables)
+                if (kvp.Value is SGlobalVarNode)
+                    Variables.Add(kvp.Key, kvp.Value);
             for (var z = 0; z <= Func.ParametersType.Count - 1; z++)
             {
                 if (Func.ParametersType[z] is FunctionParameterVar) // если это переменная
@@ -1254,11 +1280,12 @@ namespace TreeConverter
             for (var i = 0; i <= LocalVars.Count - 1; i++)
                 Variables.Remove(LocalVars[i]);
             LocalVars = savedLocalVars;
+            Variables = savedVariables;
             for (var i = 0; i <= LabelsName.Count - 1; i++)
                 if (!Labels[i].HasLabelDefNode)
                     throw new               SemanticException(String.Format("Label {0} нигде не обьявлен, чтобы на него ссылаться", LabelsName[i]), Labels[i]);
-            LabelsName.Clear();
-            Labels.Clear();
+            LabelsName = savedLabelsName;
+            Labels = savedLabels;
             return result;
         }
 

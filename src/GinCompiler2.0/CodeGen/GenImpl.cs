@@ -79,7 +79,7 @@ namespace CodeGen
             {
                 SCallOtherFunctionNode OtherF = CFunctionNode as SCallOtherFunctionNode;
                 for (int i = 0; i <= OtherF.PassedParameters.Count - 1; i++)
-                    GenExpr(OtherF.PassedParameters[i], OtherF.PassedParameters[i]._Type);
+                    GenArgument(OtherF.PassedParameters[i], OtherF.MthdInfo.GetParameters()[i].ParameterType);
                 if (!OtherF.MthdInfo.IsVirtual)
                     Emitter.Emit(OpCodes.Call, OtherF.MthdInfo);
                 else
@@ -90,13 +90,21 @@ namespace CodeGen
                 SCallOwnFunctionNode CFN = CFunctionNode as SCallOwnFunctionNode;
                 this.GenMethod(CFN._Function, false);
                 for (int i = 0; i <= CFN.PassedParameters.Count - 1; i++)
-                    GenExpr(CFN.PassedParameters[i], CFN.PassedParameters[i]._Type);
+                    GenArgument(CFN.PassedParameters[i], CFN._Function.ParametersType[i]._Type);
                 MethodInfo meth = CFN._Function.MthdBuilder.GetBaseDefinition();
                 if (!meth.IsVirtual)
                     Emitter.Emit(OpCodes.Call, meth);
                 else
                     Emitter.Emit(OpCodes.Callvirt, meth);
             }
+        }
+
+        // значение значимого типа упаковывается для параметра ссылочного типа
+        internal void GenArgument(SExprNode Expr, Type ParameterType)
+        {
+            GenExpr(Expr, Expr._Type);
+            if (Expr._Type.IsValueType && !ParameterType.IsValueType)
+                Emitter.Emit(OpCodes.Box, Expr._Type);
         }
 
         internal void GenActionExprNode(SActionNode Expr, params Type[] ExpectedTypes)
@@ -323,7 +331,12 @@ namespace CodeGen
                         Emitter.Emit(OpCodes.Ldarga, ArgsSymbolTable[Name]);
                 }
                 else if (GlobalSymbolTable.ContainsKey(Name))
-                    Emitter.Emit(OpCodes.Ldsfld, GlobalSymbolTable[Name]);
+                {
+                    if (!Expr.IsDotExpr)
+                        Emitter.Emit(OpCodes.Ldsfld, GlobalSymbolTable[Name]);
+                    else
+                        Emitter.Emit(OpCodes.Ldsflda, GlobalSymbolTable[Name]);
+                }
                 else if ((Name.ToLower() == "result") && AutoConvert && GenResult)
                 {
                     if (!Expr.IsDotExpr)
@@ -368,7 +381,7 @@ namespace CodeGen
             {
                 SNewObjNode NewObj = Expr as SNewObjNode;
                 for (int i = 0; i <= NewObj.PassedParameters.Count - 1; i++)
-                    GenExpr(NewObj.PassedParameters[i], NewObj.PassedParameters[i]._Type);
+                    GenArgument(NewObj.PassedParameters[i], NewObj.ConstInfo.GetParameters()[i].ParameterType);
                 Emitter.Emit(OpCodes.Newobj, NewObj.ConstInfo);
             }
             else if (Expr is SActionNode)
@@ -522,6 +535,12 @@ namespace CodeGen
                 DotNode.FirstStmt.IsDotExpr = DotNode.FirstStmt._Type.IsValueType;
                 GenExpr(DotNode.FirstStmt, DotNode.FirstStmt._Type);
                 DotNode.FirstStmt.IsDotExpr = false;
+                if (DotNode.FirstStmt._Type.IsValueType && !(DotNode.FirstStmt is SVariableNode))
+                { // иное значение значимого типа вызывается по адресу временной переменной
+                    LocalBuilder temp = Emitter.DeclareLocal(DotNode.FirstStmt._Type);
+                    Emitter.Emit(OpCodes.Stloc, temp);
+                    Emitter.Emit(OpCodes.Ldloca, temp);
+                }
                 GenStmt(DotNode.SecondStmt, AsExpr);
             }
             else if (Stmt is SCallFunctionNode)

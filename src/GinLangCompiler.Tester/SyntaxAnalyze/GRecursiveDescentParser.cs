@@ -694,6 +694,7 @@ namespace SyntaxAnalyze
                                     while (true)
                                     {
                                         if (!((index < tokens.Count) && (tokens[index].Kind != TokenKind.KW_EXCEPT && tokens[index].Kind != TokenKind.KW_FINALLY) && (tokens[index].Kind != TokenKind.KW_END))) break;
+                                        if ((tokens[index].Kind == TokenKind.STRING_IDENT) && (((string)tokens[index].Data).ToLower() == "on") && (index + 2 < tokens.Count) && (tokens[index + 2].Kind == TokenKind.COLON)) break; //следующий фильтр: on <имя>:
                                         efs.Statements.Add(ParseStatement(true));
                                         ExceptKW(TokenKind.SEMI);
                                     }
