@@ -1277,8 +1277,6 @@ namespace TreeConverter
             }
             Methods[(FunctionNode)Func] = (result);
             result.Body = ConvertStatementNode(Func.Body);
-            for (var i = 0; i <= LocalVars.Count - 1; i++)
-                Variables.Remove(LocalVars[i]);
             LocalVars = savedLocalVars;
             Variables = savedVariables;
             for (var i = 0; i <= LabelsName.Count - 1; i++)
