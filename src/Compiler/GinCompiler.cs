@@ -120,12 +120,12 @@ namespace GinCompiler
             foreach (var arg in CommandLineArgs)
             {
                 str = arg;
-                var splitted = str.Split(ColonSeparators = new Char[] { ':' });
+                var splitted = str.Split(ColonSeparators = new Char[] { ':' }, 2); // значение может содержать ':' (C:\путь)
                 if (splitted.Length == 1)
-                    CmdLineDict.Add(splitted[0].ToLower(), "");
+                    CmdLineDict[splitted[0].ToLower()] = "";
                 else
                 if (splitted.Length == 2)
-                    CmdLineDict.Add(splitted[0].ToLower(), splitted[1]);
+                    CmdLineDict[splitted[0].ToLower()] = splitted[1];
             }
 
             if (CommandLineArgs.Length == 0 || CmdLineDict.Count > CommandLineArgs.Length
@@ -214,8 +214,10 @@ namespace GinCompiler
                 if (!CmdLineDict.ContainsKey("/nologo"))
                     PrintBanner();
                 Compiler Compiler = new Compiler();
-                Compiler.Compile(WriteCompilerMessage);
+                Success = Compiler.Compile(WriteCompilerMessage);
                 WINAPI_AllocConsole();
+                if (!Success)
+                    Environment.Exit(ExitCode);
             }
 
             Environment.Exit(GinCompiler.ERROR_SUCCESS);

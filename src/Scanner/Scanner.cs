@@ -22,7 +22,7 @@ namespace ScannerUnit
 			this.codepage = codepage;
 			try
 			{
-				Reader = new StreamReader(fname, codepage ?? Encoding.UTF8);
+				Reader = new StringReader(File.ReadAllText(fname, codepage ?? Encoding.UTF8)); // файл читается целиком и сразу закрывается
 			}
 			catch (FileNotFoundException)
 			{
@@ -113,6 +113,7 @@ namespace ScannerUnit
 			else if (Name.ToLower() == "ifdef")
 			{
 				Value = Value.ToLower();
+				IfStack.Push(AllowAddToken); // состояние объемлющего блока
 				if (AllowAddToken)
 				{
 					if (DefineList.Contains(Value))
@@ -120,13 +121,12 @@ namespace ScannerUnit
 					else
 						AllowAddToken = false;
 				}
-
-				IfStack.Push(AllowAddToken);
 				res = true;
 			}
 			else if (Name.ToLower() == "ifndef")
 			{
 				Value = Value.ToLower();
+				IfStack.Push(AllowAddToken); // состояние объемлющего блока
 				if (AllowAddToken)
 				{
 					if (!DefineList.Contains(Value))
@@ -134,19 +134,18 @@ namespace ScannerUnit
 					else
 						AllowAddToken = false;
 				}
-
-				IfStack.Push(AllowAddToken);
 				res = true;
 			}
 			else if (Name.ToLower() == "else")
 			{
-				AllowAddToken = !IfStack.Peek();
+				AllowAddToken = IfStack.Peek() && !AllowAddToken;
 				res = true;
 			}
 			else if (Name.ToLower() == "endif")
 			{
-				IfStack.Pop();
-				AllowAddToken = IfStack.Peek();
+				if (IfStack.Count == 1)
+					throw new ScannerException("endif без ifdef", Pos);
+				AllowAddToken = IfStack.Pop();
 				res = true;
 			}
 			else if (Name.ToLower() == "warning")
@@ -242,8 +241,9 @@ namespace ScannerUnit
 				else if (curr == '{')
 				{
 					sr.Read();
-					if ((ushort)sr.Read() == (ushort)'$')
+					if ((ushort)sr.Peek() == (ushort)'$')
 					{
+						sr.Read();
 						// директива сканирования
 						StringBuilder sb = new StringBuilder();
 						curr = (char)sr.Peek();
@@ -277,7 +277,7 @@ namespace ScannerUnit
 								sr.Read();
 							}
 							else
-								while ((Char.IsLetter(curr)))
+								while ((Char.IsLetter(curr) || curr == '_' || (sb.Length > 0 && IdentArgRus && Char.IsDigit(curr))))
 								{
 									sb.Append(curr);
 									sr.Read();
@@ -308,7 +308,7 @@ namespace ScannerUnit
 							if (sr.Peek() == -1)
 								throw new ScannerException("Обнаружен незаканчивающийся комментарий типа фигурные скобки", new TextPos(sr.Line, sr.Column));
 							if ((ushort)sr.Read() == (ushort)'/')
-								if ((ushort)sr.Read() == (ushort)'/')
+								if ((ushort)sr.Peek() == (ushort)'/')
 								while (sr.Peek() != -1 && sr.Read() != (ushort)'\n')
 								{
 									if (sr.Peek() == -1)
@@ -333,7 +333,7 @@ namespace ScannerUnit
 								curr = (char)sr.Peek();
 							}
 							int val = 0;
-							if (!int.TryParse(sb.ToString(), out val))
+							if (!int.TryParse(sb.ToString(), out val) || val > 255)
 								throw new ScannerException("Ожидался байт 0..255", new TextPos(sr.Line, sr.Column));
 							tk.Data = val;
 							break;

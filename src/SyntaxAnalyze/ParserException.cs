@@ -11,7 +11,7 @@ namespace SyntaxAnalyze
 		{
 			string str = "";
 			str = tk.Kind.ToString();
-			str += " - \"" + CommonUnit.CommonUnit.TokenKind2Str(tk.Kind);
+			str += " - \"" + CommonUnit.CommonUnit.TokenKind2Str(tk.Kind) + "\"";
 			if (tk.Data != null)
 				str += " - \"" + tk.Data.ToString() + "\"";
 			return str;

@@ -45,6 +45,11 @@ end."));
         Assert.Equal("42", Gin.Run(Path.Combine(dir, "other.exe")));
         Assert.DoesNotContain("GinCompiler 0.6", Gin.RunCompiler("/nologo prog.pas", dir).Item2);
         Assert.True(File.Exists(Path.Combine(dir, "prog.exe")));
+        Directory.CreateDirectory(Path.Combine(dir, "a:b"));
+        Assert.Equal(0, Gin.RunCompiler("/nologo /out:a:b/colon.exe prog.pas", dir).Item1);
+        Assert.Equal("42", Gin.Run(Path.Combine(dir, "a:b", "colon.exe")));
+        File.WriteAllText(Path.Combine(dir, "bad.pas"), "begin\n  print y;\nend.\n");
+        Assert.Equal(GinCompiler.GinCompiler.ERROR_OTHER, Gin.RunCompiler("/nologo bad.pas", dir).Item1);
     }
 
     [Fact]
@@ -305,9 +310,19 @@ begin
 {$else}
   print 'no bar';
 {$endif}
+{$ifdef NOPE}
+  {$ifdef NOPE2}
+  {$else}
+  print 'in a skipped block';
+  {$endif}
+{$else}
+  {$ifdef BAR}
+  {$endif}
+  print 'outer else';
+{$endif}
 end.", options: o => o.DefineList.Add("bar"));
         Assert.True(r.Ok, r.Errors);
-        Assert.Equal(Gin.Lines("foo", "foo undefined", "bar"), Gin.Run(r.Exe));
+        Assert.Equal(Gin.Lines("foo", "foo undefined", "bar", "outer else"), Gin.Run(r.Exe));
     }
 
     [Fact]
@@ -405,7 +420,7 @@ end.", options: o => o.DefineList.Add("bar"));
     [InlineData("\r\n")]
     public void LinesEndWithLfOrCrLf(string eol)
     {
-        Gin.Result r = Gin.Compile(string.Join(eol, "begin // comment", "  print 1; // print 2;", "  print 3;", "  print y;", "end."));
+        Gin.Result r = Gin.Compile(string.Join(eol, "begin {} // comment", "  print 1; // print 2;", "  print 3;", "  print y;", "end."));
         Assert.Equal("prog.pas<4,9> error: Неизвестный идентификатор y", Path.GetFileName(r.Errors));
     }
 }

@@ -6,7 +6,7 @@ public class LanguageRuleTests
     [Fact]
     public void OperatorsGroupByPascalPrecedenceLeftToRight()
     {
-        Assert.Equal(Gin.Lines(14, 3, 2, 20, "True", "True", "True", "True", -5, 5, "False", "True", 2), Gin.CompileAndRun(@"begin
+        Assert.Equal(Gin.Lines(14, 3, 2, 20, "True", "True", "True", "True", -5, 5, "False", "True", 2, 20), Gin.CompileAndRun(@"begin
   var a := 10;
   var b := 4;
   print 2 + 3 * 4;
@@ -22,6 +22,8 @@ public class LanguageRuleTests
   print not (1 < 2) xor false;
   print a mod 3 + 1 = 2;
   print 7 mod 4 * 2 div 3;
+  a *= b - 2;
+  print a;
 end."));
     }
 
@@ -36,6 +38,7 @@ end."));
     [InlineData("begin\n  print 1 + ;\nend.\n", "Для операции требуется 2 операнда")]
     [InlineData("{$define X}\n{$define x}\nbegin\nend.\n", "имя x уже было определено")]
     [InlineData("{$undef Y}\nbegin\nend.\n", "стирание не существоющего имени y")]
+    [InlineData("begin\nend.\n{$endif}\n", "endif без ifdef")]
     [InlineData("begin\n  var x: Foo;\nend.\n", "не cуществует такого типа Foo")]
     [InlineData("type T = integer;\ntype t = real;\nbegin\nend.\n", "повторное обьявление t")]
     [InlineData("procedure P(x: integer);\nbegin\nend;\nbegin\n  P('s');\nend.\n", "не найдено подходящей процедуры P")]

@@ -35,7 +35,7 @@ namespace SyntaxAnalyze
         internal ASyntaxTree.TypeExpression ParseTypeExpression()
         {
             ASyntaxTree.TypeExpression te = null;
-            var tstart = new TextPos(tokens[index].BeginLine, tokens[index].BeginColumn);
+            var tstart = (index < tokens.Count) ? new TextPos(tokens[index].BeginLine, tokens[index].BeginColumn) : null;
             if (index < tokens.Count)
             {
                 if (tokens[index].Kind == TokenKind.ARRAY_IDENT)
@@ -421,7 +421,7 @@ namespace SyntaxAnalyze
                 }
                 if (stop) break;
                 ExprNode.DefineBeginPos(tstart);
-                ExprNode.DefineEndPos(tokens[index].EndLine,tokens[index-1].EndColumn);
+                ExprNode.DefineEndPos(tokens[index].EndLine,tokens[index].EndColumn);
                 index++;
                 if (index >= tokens.Count - 1) flag = false; else flag = true;
             } while (flag);
@@ -525,7 +525,7 @@ namespace SyntaxAnalyze
         internal ASyntaxTree.StatementNode ParseStatement(bool MustFound)
         {
             ASyntaxTree.StatementNode ret = null;
-            if (!(index < tokens.Count)) throw new ParserException("Неожиданный конец файла", tokens[index]);
+            if (!(index < tokens.Count)) throw new ParserException("Неожиданный конец файла", tokens[index - 1]);
             var tstart = new TextPos(tokens[index].BeginLine, tokens[index].BeginColumn);
             switch (tokens[index].Kind)
             {
@@ -801,8 +801,20 @@ namespace SyntaxAnalyze
                                         default: nt = default(TokenKind); break;
                                     }
                                     tokens[index].Kind = TokenKind.ASSIGN;
-                                    var t = (Token)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tokens[index], null);
+                                    var clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+                                    var t = (Token)clone.Invoke(tokens[index], null);
                                     t.Kind = nt;
+                                    // правая часть - в скобках: x *= a + b  ->  x := x * (a + b)
+                                    int assign = index;
+                                    index++;
+                                    ParseExpression();
+                                    var close = (Token)clone.Invoke(tokens[index - 1], null);
+                                    close.Kind = TokenKind.PAREN_CLOSE;
+                                    tokens.Insert(index, close);
+                                    index = assign;
+                                    var open = (Token)clone.Invoke(t, null);
+                                    open.Kind = TokenKind.PAREN_OPEN;
+                                    tokens.Insert(index + 1, open);
                                     tokens.Insert(index + 1, t);
                                     for (int i = indbeg; i <= index - 1; i++)
                                     {
