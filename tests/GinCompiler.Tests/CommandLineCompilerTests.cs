@@ -82,7 +82,7 @@ end."));
     [Fact]
     public void StatementsControlTheFlow()
     {
-        Assert.Equal(Gin.Lines(18, 3, 2, 1, 3, 0, "zero", "after label"), Gin.CompileAndRun(@"program Flow;
+        Assert.Equal(Gin.Lines(18, 3, 2, 1, 3, 0, "zero", 2, "after label"), Gin.CompileAndRun(@"program Flow;
 begin
   var s := 0;
   for var i := 1 to 10 do
@@ -102,6 +102,11 @@ begin
   until k = 0;
   print k;
   if k <> 0 then print 'nonzero' else print 'zero';
+  repeat
+    k += 1;
+    if k = 2 then continue;
+  until k >= 2;
+  print k;
   goto skip;
   print 'skipped';
   skip: print 'after label';
@@ -113,7 +118,7 @@ end."));
     [Fact]
     public void ProceduresAndFunctionsWithParametersResultReturnAndRecursion()
     {
-        Assert.Equal(Gin.Lines(120, "sum=5", "Hello, world", 12, 10), Gin.CompileAndRun(@"program Funcs;
+        Assert.Equal(Gin.Lines(120, "sum=5", "Hello, world", 12, 10, 1, -1, "signs"), Gin.CompileAndRun(@"program Funcs;
 function Fact(n: integer): integer;
 begin
   if n <= 1 then result := 1 else result := n * Fact(n - 1);
@@ -135,6 +140,18 @@ function Quad(x: integer): integer;
 begin
   result := Twice(Twice(x));
 end;
+function Sign(x: integer): integer;
+begin
+  result := 1;
+  if x > 0 then exit;
+  result := -1;
+end;
+function Signs(x: integer): string;
+begin
+  result := 'signs';
+  print Sign(x);
+  print Sign(-x);
+end;
 begin
   print Fact(5);
   print Sum(2, 3, 'sum=');
@@ -143,6 +160,7 @@ begin
   print Quad(i);
   var x := 5;
   print Twice(x);
+  print Signs(5);
 end."));
     }
 
@@ -150,7 +168,7 @@ end."));
     public void DotNetMembersObjectsAndArrays()
     {
         Assert.Equal(Gin.Lines("x", 7, 1, 3, "ABC", "b", 42, 42, "xy", 30, 5, 9, "System.String", 4, "True",
-            "3 + 4 = 7", 1, "5 элементов", "True", "7!", 314, 2147483647, 9), Gin.CompileAndRun(@"program Net;
+            "3 + 4 = 7", 1, "5 элементов", "True", "7!", 314, 2147483647, 9, "BC", "abc", 9223372036854775807, 2), Gin.CompileAndRun(@"program Net;
 uses System, Txt = System.Text;
 type IntArr = array of integer;
 var g: integer;
@@ -192,6 +210,10 @@ begin
   print Int32.MaxValue;
   Console.ForegroundColor := ConsoleColor.Blue;
   print Convert.ToInt32(ConsoleColor.Blue);
+  print s.ToUpper.Substring(1);
+  print String.Empty + s;
+  print Int64.MaxValue;
+  print a[4].ToString().Length;
 end."));
     }
 
@@ -269,6 +291,12 @@ begin
 end.", dir);
         Assert.True(r.Ok, r.Errors);
         Assert.Equal(Gin.Lines(6, 49, "hi"), Gin.Run(r.Exe));
+        // модули, использующие друг друга
+        File.WriteAllText(Path.Combine(dir, "UnitA.pas"), "unit UnitA;\nuses UnitB;\nfunction F: integer;\nbegin\n  result := G + 1;\nend;\nbegin\nend.\n");
+        File.WriteAllText(Path.Combine(dir, "UnitB.pas"), "unit UnitB;\nuses UnitA;\nfunction G: integer;\nbegin\n  result := 41;\nend;\nbegin\nend.\n");
+        File.WriteAllText(Path.Combine(dir, "both.pas"), "uses UnitA;\nbegin\n  print F;\nend.\n");
+        Assert.Equal(0, Gin.RunCompiler("/nologo both.pas", dir).Item1);
+        Assert.Equal("42", Gin.Run(Path.Combine(dir, "both.exe")));
     }
 
     [Fact]
@@ -288,6 +316,11 @@ end;", dir, "MyLib.pas");
         Gin.Result r = Gin.Compile("{$reference 'MyLib.dll'}\nbegin\n  print MyLib.MyLib.Twice(4);\nend.\n", dir);
         Assert.True(r.Ok, r.Errors);
         Assert.Equal("8", Gin.Run(r.Exe));
+        // сборка с типами вне пространства имён (как эта)
+        File.Copy(typeof(LanguageRuleTests).Assembly.Location, Path.Combine(dir, "GinCompiler.Tests.dll"));
+        r = Gin.Compile("{$reference 'GinCompiler.Tests.dll'}\nbegin\n  print typeof(LanguageRuleTests);\nend.\n", dir);
+        Assert.True(r.Ok, r.Errors);
+        Assert.Equal("LanguageRuleTests", Gin.Run(r.Exe));
     }
 
     [Fact]

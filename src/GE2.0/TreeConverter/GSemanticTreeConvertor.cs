@@ -108,6 +108,11 @@ namespace TreeConverter
 			OtherMethods = new List<SFunctionNode>();
 
 			usesNamespaces = new List<string>();
+			if (SyntaxTree is UnitTree) // модуль известен до разбора своих uses, и взаимные uses не повторяют его разбор
+			{
+				TreeConverter.AllUnits.Add(this);
+				TreeConverter.AllUnitsFilenames.Add(Path.GetFileNameWithoutExtension(SyntaxTree.SourceFilename));
+			}
 			foreach (IdentNode i in SyntaxTree.Generic_Uses)
 			{
 				if (TreeConverter.namespaces.Contains(i.ToString().ToLower()))
@@ -125,8 +130,6 @@ namespace TreeConverter
                         {
                             UnitTree Tree = GetSyntaxTree(i.ToString(), Path.GetDirectoryName(SyntaxTree.SourceFilename));
                             ug = new GConverter(Tree, GetSyntaxTree, true);
-                            TreeConverter.AllUnits.Add(ug);
-                            TreeConverter.AllUnitsFilenames.Add(Path.GetFileNameWithoutExtension(Tree.SourceFilename));
                         }
                         SemanticTree.UsedUnits.Add(ug.SemanticTree);
                         foreach (SFunctionNode e in ug.SemanticTree.SGeneric_Functions)
@@ -207,6 +210,11 @@ namespace TreeConverter
             {
                 if ((t.IsVisible) &&  (isPublic && t.IsPublic))
                 {
+                    if (t.Namespace == null) // тип вне пространства имён - по одному имени
+                    {
+                        TreeConverter.Types.Add(t.Name.ToLower(), t);
+                        continue;
+                    }
                     TreeConverter.Types.Add(t.Namespace.ToLower() + "." + t.Name.ToLower(), t);
                     if (!TreeConverter.namespaces.Contains(t.Namespace.ToLower()))
                         TreeConverter.namespaces.Add(t.Namespace.ToLower());
@@ -337,9 +345,9 @@ namespace TreeConverter
                 throw new SemanticException("ожидался идентификатор", Ident);
             string IdentName = Ident.IdentList[IdentParseIndex];
             string ln = IdentName.ToLower();
-            Type[] TypeExprList = new Type[Ident.BracketList.Count];
+            Type[] TypeExprList = new Type[Ident.IdentList.Count - 1 == IdentParseIndex ? Ident.BracketList.Count : 0]; // скобки - у последнего члена
             List<SExprNode> PassedParameters = new List<SExprNode>();
-            Type[] ArrindexList = new Type[Ident.SquareBracketList.Count];
+            Type[] ArrindexList = new Type[Ident.IdentList.Count - 1 == IdentParseIndex ? Ident.SquareBracketList.Count : 0];
             List<SExprNode> Index = new List<SExprNode>();
             if (Ident.IdentList.Count - 1 == IdentParseIndex)
             {
@@ -382,7 +390,7 @@ namespace TreeConverter
                     Type t = _type;
                     MemberInfo[] flds = t.GetMembers(BindingFlags.Public | BindingFlags.Static);
                     Type typ = t;
-                    MemberInfo[] br = typ.GetMember(IdentName);
+                    MemberInfo[] br = typ.GetMember(IdentName, BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance | BindingFlags.IgnoreCase);
                     if (br.Length == 1 && br[0] is FieldInfo && ((FieldInfo)br[0]).IsLiteral)
                     { // константа (член перечисления, const) даёт своё значение
                         object value = ((FieldInfo)br[0]).GetRawConstantValue();
@@ -391,6 +399,12 @@ namespace TreeConverter
                             SRealLiteral realValue = new SRealLiteral();
                             realValue.Value = (double)value;
                             stmt = realValue;
+                        }
+                        else if (value is string || value is float || value is long || value is ulong || value is uint)
+                        { // такое значение литералы не несут: его загружает генератор
+                            SFieldNode constValue = new SFieldNode();
+                            constValue.Field = (FieldInfo)br[0];
+                            stmt = constValue;
                         }
                         else
                         {
@@ -404,12 +418,12 @@ namespace TreeConverter
                     if (br.Length == 1)
                     for (var i = 0; i <= flds.Length - 1; i++)
                     {
-                        if (flds[i] == br[0])
-                        {
-                            SIntegerLiteral fieldIndex = new SIntegerLiteral();
-                            fieldIndex.Value = i;
-                            fieldIndex._Type = typeof(int);
-                            stmt = fieldIndex;
+                        if (flds[i] == br[0] && br[0] is FieldInfo)
+                        { // статическое поле читается из самого поля
+                            SFieldNode field = new SFieldNode();
+                            field.Field = (FieldInfo)br[0];
+                            field._Type = field.Field.FieldType;
+                            stmt = field;
                         }
                     }
                 }
@@ -679,16 +693,18 @@ namespace TreeConverter
 						stmt = ConvertSubIdentNode(t, Ident, i + 1, ForRead);
                         break;
 					}
+					else if (i < Ident.IdentList.Count - 1 && TreeConverter.namespaces.Exists(n => n.StartsWith(ln + "."))) // начало имени пространства имён
+						continue;
 				}
 				if (stmt == null)
 					throw new SemanticException("Неизвестный идентификатор " + ln, Ident);
 				
-                if (Ident.IdentList.Count - 1 > (i) && stmt is SExprNode)
-                {
+                if ((Ident.IdentList.Count - 1 > (i) || Ident.SubIdentNode != null) && stmt is SExprNode)
+                { // член после точки или после скобок последнего идентификатора
                     SExprNode s = ((SExprNode)(stmt));
                     stmt = new SDotNode();
                     ((SDotNode)(stmt)).FirstStmt = s;
-                    ((SDotNode)(stmt)).SecondStmt = ConvertSubIdentNode(s._Type, Ident, i + 1, ForRead);
+                    ((SDotNode)(stmt)).SecondStmt = Ident.IdentList.Count - 1 > (i) ? ConvertSubIdentNode(s._Type, Ident, i + 1, ForRead) : ConvertSubIdentNode(s._Type, Ident.SubIdentNode, 0, ForRead);
                     if (((SDotNode)(stmt)).SecondStmt is SExprNode)
                         ((SDotNode)(stmt))._Type = ((SExprNode)(((SDotNode)(stmt)).SecondStmt))._Type;
                     break;

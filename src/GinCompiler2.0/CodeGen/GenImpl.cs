@@ -31,10 +31,6 @@ namespace CodeGen
             // модуль, используемый несколькими модулями (как SystemUnit), генерируется один раз
             if (typeBuilders.Exists(tb => tb.FullName == UnitTree.UnitName + "." + UnitTree.UnitName))
                 return;
-            for (int i = 0; i <= UnitTree.UsedUnits.Count - 1; i++)
-            {
-                GenUnit(UnitTree.UsedUnits[i] as SUnitTree);
-            }
 
             TypeBuilder = Modb.DefineType(UnitTree.UnitName + "." + UnitTree.UnitName, TypeAttributes.Public);
 
@@ -53,6 +49,11 @@ namespace CodeGen
             foreach (SFunctionNode SGeneric_Function in UnitTree.SGeneric_Functions)
                 SGeneric_Function.TypBuilder = TypeBuilder;
             typeBuilders.Add(TypeBuilder);
+            // используемые модули - после того, как этот записан: взаимные uses не зацикливаются
+            for (int i = 0; i <= UnitTree.UsedUnits.Count - 1; i++)
+            {
+                GenUnit(UnitTree.UsedUnits[i] as SUnitTree);
+            }
             SymbolTable = null;
             LabelSymbolTable = null;
             Emitter = null;
@@ -355,6 +356,21 @@ namespace CodeGen
                 GenFunction(Expr as SCallFunctionNode);
             else if (Expr is SArrayElemNode)
                 GenStmt(Expr as SArrayElemNode, true);
+            else if (Expr is SFieldNode)
+            {
+                FieldInfo Field = (Expr as SFieldNode).Field;
+                object Value = Field.IsLiteral ? Field.GetRawConstantValue() : null; // у константы нет поля для чтения
+                if (Value is string)
+                    Emitter.Emit(OpCodes.Ldstr, (string)Value);
+                else if (Value is float)
+                    Emitter.Emit(OpCodes.Ldc_R4, (float)Value);
+                else if (Value is long || Value is ulong)
+                    Emitter.Emit(OpCodes.Ldc_I8, Value is long ? (long)Value : unchecked((long)(ulong)Value));
+                else if (Value is uint)
+                    Emitter.Emit(OpCodes.Ldc_I4, unchecked((int)(uint)Value));
+                else
+                    Emitter.Emit(OpCodes.Ldsfld, Field);
+            }
             else if (Expr is SNewArrayNode)
             {
                 SNewArrayNode Arr = (SNewArrayNode)Expr;
@@ -664,10 +680,12 @@ namespace CodeGen
                 SRepeatNode Repeat = (SRepeatNode)Stmt;
                 Label L1 = Emitter.DefineLabel();
                 Label L2 = Emitter.DefineLabel();
+                Label L3 = Emitter.DefineLabel();
                 BreakLabels.Push(L2);
-                ContinueLabels.Push(L1);
+                ContinueLabels.Push(L3); // continue проверяет условие until
                 Emitter.MarkLabel(L1);
                 GenStmt(Repeat.Body, false);
+                Emitter.MarkLabel(L3);
                 GenExpr(Repeat.Condition, typeof(System.Boolean));
                 Emitter.Emit(OpCodes.Brfalse, L1);
                 Emitter.MarkLabel(L2);
@@ -729,6 +747,8 @@ namespace CodeGen
             Stack<Label> _BreakLabels = BreakLabels;
             bool _GenExitMark = GenExitMark;
             bool _GenResult = GenResult;
+            LocalBuilder _ResultVar = ResultVar;
+            Label _ExitLabel = ExitLabel;
             ILGenerator _il = Emitter;
             ArgsTypes = new Dictionary<int, Type>();
             ArgsSymbolTable = new Dictionary<string, int>();
@@ -748,12 +768,12 @@ namespace CodeGen
                 Asmb.SetEntryPoint(methodBuilder, PEFileKind);
             Emitter = methodBuilder.GetILGenerator();
             GenStmt(Mthd.Body, false);
+            if (GenExitMark) // exit тоже возвращает result
+                Emitter.MarkLabel(ExitLabel);
             if (Mthd.ReturnType != typeof(void) && AutoConvert && GenResult)
                 Emitter.Emit(OpCodes.Ldloc, ResultVar);
             else
                 Emitter.Emit(OpCodes.Nop);
-            if (GenExitMark)
-                Emitter.MarkLabel(ExitLabel);
             Emitter.Emit(OpCodes.Ret);
             ArgsTypes = _ArgsTypes;
             ArgsSymbolTable = _ArgsSymbolTable;
@@ -763,6 +783,8 @@ namespace CodeGen
             BreakLabels = _BreakLabels;
             GenExitMark = _GenExitMark;
             GenResult = _GenResult;
+            ResultVar = _ResultVar;
+            ExitLabel = _ExitLabel;
             Emitter = _il;
         }
 
@@ -770,6 +792,7 @@ namespace CodeGen
         {
             if (Mthd.MthdBuilder == null)
             {
+                MethodBuilder _methodBuilder = methodBuilder; // вызывающая функция, если эта генерируется из её тела
                 Type[] ParType = new Type[Mthd.ParametersType.Count];
                 for (int i = 0; i <= Mthd.ParametersType.Count - 1; i++)
                 {
@@ -796,6 +819,7 @@ namespace CodeGen
                     GenMethod(Mthd as SNetFunctionNode, EntryPoint);
                 else
                     throw new Exception("фигня");
+                methodBuilder = _methodBuilder;
             }
         }
 
@@ -843,98 +867,105 @@ namespace CodeGen
         {
             string tmp = Environment.CurrentDirectory;
             Environment.CurrentDirectory = Path.GetDirectoryName(ModuleName);
-            this.ModuleName = ModuleName;
-            this.Module = Module;
-            string ext = ".exe";
-            if (Module is SLibraryTree)
-                ext = ".dll";
-            PABCSystem.PABCSystem.DeleteFile(Path.ChangeExtension(ModuleName, ext));
-            Initialize();
-            AsmbName = new AssemblyName(Path.GetFileNameWithoutExtension(ModuleName));
-            Asmb = Thread.GetDomain().DefineDynamicAssembly(AsmbName, AssemblyBuilderAccess.Save);
-            // без /optimize отладочная сборка запрещает JIT-оптимизацию, как у компиляторов .NET
-            if (CommonUnit.CommonUnit.Options.Debug && !CommonUnit.CommonUnit.Options.Optimize)
-                Asmb.SetCustomAttribute(new CustomAttributeBuilder(typeof(System.Diagnostics.DebuggableAttribute).GetConstructor(new Type[] { typeof(System.Diagnostics.DebuggableAttribute.DebuggingModes) }),
-                    new object[] { System.Diagnostics.DebuggableAttribute.DebuggingModes.Default | System.Diagnostics.DebuggableAttribute.DebuggingModes.DisableOptimizations }));
-
-            bool ExistWin32res = false;
-            bool ExistRes = false;
-            string FileVersionInfoProduct = "";
-            string FileVersionInfoProductVersion = "";
-            string FileVersionInfoCompany = "";
-            string FileVersionInfoCopyright = "";
-            string FileVersionInfoTrademark = "";
-            foreach (CompilerDirective CD in CommonUnit.CommonUnit.Options.CompilerDirectives)
-                if (CD.Name.ToLower() == "apptype")
-                {
-                    if (CD.Value.ToLower() == "windows" || CD.Value.ToLower() == "window")
-                        PEFileKind = PEFileKinds.WindowApplication;
-                    else if (CD.Value.ToLower() == "console")
-                        PEFileKind = PEFileKinds.ConsoleApplication;
-                    else
-                        throw new CodeGenException("ожидалось значение \"windows\" или \"console\" для директивы \"apptype\".", CD);
-                }
-                else if (CD.Name.ToLower() == "product")
-                {
-                    ExistWin32res = true;
-                    FileVersionInfoProduct = CD.Value;
-                }
-                else if (CD.Name.ToLower() == "productversion")
-                {
-                    ExistWin32res = true;
-                    FileVersionInfoProductVersion = CD.Value;
-                }
-                else if (CD.Name.ToLower() == "company")
-                {
-                    ExistWin32res = true;
-                    FileVersionInfoCompany = CD.Value;
-                }
-                else if (CD.Name.ToLower() == "copyright")
-                {
-                    ExistWin32res = true;
-                    FileVersionInfoCopyright = CD.Value;
-                }
-                else if (CD.Name.ToLower() == "trademark")
-                {
-                    ExistWin32res = true;
-                    FileVersionInfoTrademark = CD.Value;
-                }
-                else if (CD.Name.ToLower() == "win32res")
-                {
-                    Asmb.DefineUnmanagedResource(CD.Value);
-                }
-                else if (CD.Name.ToLower() == "res" || CD.Name.ToLower() == "resource")
-                {
-                    try
-                    {
-                        Asmb.AddResourceFile(Path.GetFileName(CD.Value), CD.Value, ResourceAttributes.Public);
-                        ExistRes = true;
-                    }
-                    catch (Exception)
-                    {
-                    }
-                }
-            Modb = Asmb.DefineDynamicModule(AsmbName.Name, AsmbName.Name + ext, CommonUnit.CommonUnit.Options.Debug);
-            docs = new Dictionary<string, ISymbolDocumentWriter>();
-            GlobalSymbolTable = new Dictionary<string, FieldBuilder>();
-            GenModule();
-            if (ExistWin32res && ExistRes == false)
+            try // при ошибке генерации рабочая папка тоже возвращается
             {
-                Asmb.DefineVersionInfoResource(FileVersionInfoProduct,
-                FileVersionInfoProductVersion, FileVersionInfoCompany,
-                FileVersionInfoCopyright, FileVersionInfoTrademark);
+                this.ModuleName = ModuleName;
+                this.Module = Module;
+                string ext = ".exe";
+                if (Module is SLibraryTree)
+                    ext = ".dll";
+                PABCSystem.PABCSystem.DeleteFile(Path.ChangeExtension(ModuleName, ext));
+                Initialize();
+                AsmbName = new AssemblyName(Path.GetFileNameWithoutExtension(ModuleName));
+                Asmb = Thread.GetDomain().DefineDynamicAssembly(AsmbName, AssemblyBuilderAccess.Save);
+                // без /optimize отладочная сборка запрещает JIT-оптимизацию, как у компиляторов .NET
+                if (CommonUnit.CommonUnit.Options.Debug && !CommonUnit.CommonUnit.Options.Optimize)
+                    Asmb.SetCustomAttribute(new CustomAttributeBuilder(typeof(System.Diagnostics.DebuggableAttribute).GetConstructor(new Type[] { typeof(System.Diagnostics.DebuggableAttribute.DebuggingModes) }),
+                        new object[] { System.Diagnostics.DebuggableAttribute.DebuggingModes.Default | System.Diagnostics.DebuggableAttribute.DebuggingModes.DisableOptimizations }));
+
+                bool ExistWin32res = false;
+                bool ExistRes = false;
+                string FileVersionInfoProduct = "";
+                string FileVersionInfoProductVersion = "";
+                string FileVersionInfoCompany = "";
+                string FileVersionInfoCopyright = "";
+                string FileVersionInfoTrademark = "";
+                foreach (CompilerDirective CD in CommonUnit.CommonUnit.Options.CompilerDirectives)
+                    if (CD.Name.ToLower() == "apptype")
+                    {
+                        if (CD.Value.ToLower() == "windows" || CD.Value.ToLower() == "window")
+                            PEFileKind = PEFileKinds.WindowApplication;
+                        else if (CD.Value.ToLower() == "console")
+                            PEFileKind = PEFileKinds.ConsoleApplication;
+                        else
+                            throw new CodeGenException("ожидалось значение \"windows\" или \"console\" для директивы \"apptype\".", CD);
+                    }
+                    else if (CD.Name.ToLower() == "product")
+                    {
+                        ExistWin32res = true;
+                        FileVersionInfoProduct = CD.Value;
+                    }
+                    else if (CD.Name.ToLower() == "productversion")
+                    {
+                        ExistWin32res = true;
+                        FileVersionInfoProductVersion = CD.Value;
+                    }
+                    else if (CD.Name.ToLower() == "company")
+                    {
+                        ExistWin32res = true;
+                        FileVersionInfoCompany = CD.Value;
+                    }
+                    else if (CD.Name.ToLower() == "copyright")
+                    {
+                        ExistWin32res = true;
+                        FileVersionInfoCopyright = CD.Value;
+                    }
+                    else if (CD.Name.ToLower() == "trademark")
+                    {
+                        ExistWin32res = true;
+                        FileVersionInfoTrademark = CD.Value;
+                    }
+                    else if (CD.Name.ToLower() == "win32res")
+                    {
+                        Asmb.DefineUnmanagedResource(CD.Value);
+                    }
+                    else if (CD.Name.ToLower() == "res" || CD.Name.ToLower() == "resource")
+                    {
+                        try
+                        {
+                            Asmb.AddResourceFile(Path.GetFileName(CD.Value), CD.Value, ResourceAttributes.Public);
+                            ExistRes = true;
+                        }
+                        catch (Exception e)
+                        {
+                            throw new CodeGenException("Не удалось добавить ресурс " + CD.Value + ": " + e.Message, CD);
+                        }
+                    }
+                Modb = Asmb.DefineDynamicModule(AsmbName.Name, AsmbName.Name + ext, CommonUnit.CommonUnit.Options.Debug);
+                docs = new Dictionary<string, ISymbolDocumentWriter>();
+                GlobalSymbolTable = new Dictionary<string, FieldBuilder>();
+                GenModule();
+                if (ExistWin32res && ExistRes == false)
+                {
+                    Asmb.DefineVersionInfoResource(FileVersionInfoProduct,
+                    FileVersionInfoProductVersion, FileVersionInfoCompany,
+                    FileVersionInfoCopyright, FileVersionInfoTrademark);
+                }
+                foreach(TypeBuilder tb in typeBuilders)
+                    tb.CreateType();
+                Modb.CreateGlobalFunctions();
+                Asmb.Save(AsmbName.Name + ext);
+
+
+
+                SymbolTable = null;
+                LabelSymbolTable = null;
+                Emitter = null;
             }
-            foreach(TypeBuilder tb in typeBuilders)
-                tb.CreateType();
-            Modb.CreateGlobalFunctions();
-            Asmb.Save(AsmbName.Name + ext);
-
-
-
-            SymbolTable = null;
-            LabelSymbolTable = null;
-            Emitter = null;
-            Environment.CurrentDirectory = tmp;
+            finally
+            {
+                Environment.CurrentDirectory = tmp;
+            }
             CommonUnit.CommonUnit.Options.OutFile = this.Modb.FullyQualifiedName;
         }
         

@@ -203,6 +203,13 @@ namespace ASemanticTree
     }
 
     [Serializable()]
+    // статическое поле или константа сборки
+    public class SFieldNode : SExprNode
+    {
+        public System.Reflection.FieldInfo Field;
+    }
+
+    [Serializable()]
     public class SNewArrayNode: SExprNode
     {
         public SExprNode Length;
