@@ -26,6 +26,7 @@ namespace CompilerIDE
 		internal FindDialog findDlg;
 		internal TextEditorControl editor;
 		internal Match findMatch;
+		internal Regex findRegex;
 		internal ReplaceDialog replaceDlg;
 		internal GoToLineDialog goToLineDlg;
 		internal RecentMenu miRecentMenu;
@@ -97,7 +98,8 @@ namespace CompilerIDE
 			RegexOptions options = RegexOptions.None;
 			if (!MatchCase)
 				options = RegexOptions.IgnoreCase;
-			Regex r = new Regex(FindText, options);
+			Regex r = new Regex(Regex.Escape(FindText), options); // ищется сам текст
+			findRegex = r;
 			Match m = r.Match(editor.Document.TextContent, start );
 			if (m.Success)
 			{
@@ -116,10 +118,10 @@ namespace CompilerIDE
 			if (!MatchCase)
 				options = RegexOptions.IgnoreCase;
 			Match m;
+			Int32 start = editor.ActiveTextAreaControl.TextArea.Caret.Offset;
 			do
 			{
-				Int32 start = editor.ActiveTextAreaControl.TextArea.Caret.Offset;
-				Regex r = new Regex(FindText, options );
+				Regex r = new Regex(Regex.Escape(FindText), options );
 				m = r.Match(editor.Document.TextContent, start );
 				if (m.Success)
 				{
@@ -129,6 +131,9 @@ namespace CompilerIDE
 					editor.Document.Remove(m.Index , m.Length );
 					editor.Document.Insert(m.Index , ReplaceText);
 					editor.ActiveTextAreaControl.SelectionManager.SetSelection(new TextLocation(pos.X, pos.Y), new TextLocation(pos.X + ReplaceText.Length , pos.Y));
+					// следующий поиск - за заменой (и за пустым совпадением), иначе замена найдётся снова
+					start = m.Index + ReplaceText.Length + (m.Length == 0 ? 1 : 0);
+					b = start <= editor.Document.TextContent.Length;
 				}
 			} while (m.Success && b && ReplaceAll);
 		}
@@ -143,6 +148,7 @@ namespace CompilerIDE
 			regKey.SetValue("Top", PABCSystem.PABCSystem.IntToStr(form.Top));
 			regKey.SetValue("Width", PABCSystem.PABCSystem.IntToStr(form.Width));
 			regKey.SetValue("Height", PABCSystem.PABCSystem.IntToStr(form.Height));
+			regKey.Close();
 		}
 		
 		internal void Closing(object sender, System.ComponentModel.CancelEventArgs args)
@@ -159,7 +165,7 @@ namespace CompilerIDE
 		
 		internal void InputEnterBtn_Click(object sender, EventArgs args)
 		{
-			if (debuger != null)
+			if ((debuger != null) && debuger.started && !debuger.programProcess.HasExited) // у завершённой программы ввод закрыт
 			{
 				debuger.programProcess.StandardInput.WriteLine(input.Text);
 				input.Text = "";
@@ -261,12 +267,8 @@ namespace CompilerIDE
 			compilerOutputList.Items.Clear();
 			form.SaveFile_Click(null, null);
 			Boolean b = false;
-			if (Object.ReferenceEquals(editor.FileName , null))
-			{
-				form.SaveAsFile_Click(null, null);
-				if (Object.ReferenceEquals(editor.FileName , null))
-					return b;
-			}
+			if (Object.ReferenceEquals(editor.FileName , null)) // сохранение отменено
+				return b;
 			Compiler Comp = new Compiler();
 			CommonUnit.CommonUnit.Options.SourceFile = editor.FileName;
 			CommonUnit.CommonUnit.Options.OutFile = Path.ChangeExtension(editor.FileName, ".exe");
@@ -324,8 +326,11 @@ namespace CompilerIDE
 					outputList.Clear();
 					errorList.Items.Clear();
 					stopButton.Enabled = true;
-					if ((debuger != null) && !debuger.programProcess.HasExited)
-						debuger.programProcess.Kill();
+					if (debuger != null)
+					{
+						debuger.programProcess.Exited -= form.OnProcessExit; // прежняя программа не выключает кнопки новой
+						debuger.Kill();
+					}
 					debuger = new Debug(Path.GetFullPath(CommonUnit.CommonUnit.Options.OutFile));
 					debuger.programProcess.EnableRaisingEvents = true;
 					debuger.programProcess.OutputDataReceived += form.OnReceiveOutputMessage;
@@ -378,9 +383,10 @@ namespace CompilerIDE
 		
 		internal void FindNext_Click(object sender, EventArgs args)
 		{
-			if (findMatch == null)
+			if ((findMatch == null) || !findMatch.Success)
 				return;
-			findMatch = findMatch.NextMatch();
+			String text = editor.Document.TextContent; // текст мог измениться после поиска
+			findMatch = findRegex.Match(text, Math.Min(findMatch.Index + Math.Max(findMatch.Length, 1), text.Length));
 			if (findMatch.Success)
 			{
 				TextLocation pos = editor.Document.OffsetToPosition(findMatch.Index );
@@ -440,6 +446,7 @@ namespace CompilerIDE
 			form.Top = PABCSystem.PABCSystem.StrToInt(regKey.GetValue("Top").ToString());
 			form.Width = PABCSystem.PABCSystem.StrToInt(regKey.GetValue("Width").ToString());
 			form.Height = PABCSystem.PABCSystem.StrToInt(regKey.GetValue("Height").ToString());
+			regKey.Close();
 		}
 		
 		internal void InitControls()
@@ -449,7 +456,8 @@ namespace CompilerIDE
 			(form as System.Windows.Forms.Form).Closing += form.Closing;
 			editor = new TextEditorControl();
 			editor.Dock = DockStyle.Fill;
-			FileSyntaxModeProvider ss = new FileSyntaxModeProvider(Environment.CurrentDirectory);
+			String appDir = Path.GetDirectoryName(typeof(EditorForm).Assembly.Location); // Examples и PAS.xshd лежат рядом с IDE
+			FileSyntaxModeProvider ss = new FileSyntaxModeProvider(appDir);
 			HighlightingManager.Manager.AddSyntaxModeFileProvider(ss);
 			editor.SetHighlighting("PAS");
 			editor.ActiveTextAreaControl.Caret.PositionChanged += form.EditorPositionChanged;
@@ -573,7 +581,7 @@ namespace CompilerIDE
 			miHelp.DropDownItems.AddRange(new ToolStripItem[] {
 				miHelpFile, miExamples, new System.Windows.Forms.ToolStripSeparator(), miAbout
 							  });
-			string[] exampleFiles = Directory.GetFiles("Examples", "*.pas");
+			string[] exampleFiles = Directory.GetFiles(Path.Combine(appDir, "Examples"), "*.pas");
 			String exampleFile = "";
 			foreach (String fileName in exampleFiles)
 			{

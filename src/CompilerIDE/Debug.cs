@@ -9,6 +9,7 @@ public class Debug {
 	internal string programFileName;
 	internal StreamWriter inputStream;
 	internal StreamReader outputStream;
+	internal bool started;
 	
 	public void InitProcess() {
 		programProcess = new Process();
@@ -34,6 +35,7 @@ public class Debug {
 				programProcess.OutputDataReceived += new DataReceivedEventHandler(this.OnReceiveOutputMessage);
 				if (PABCSystem.PABCSystem.FileExists(programFileName)) {
 					Result = programProcess.Start();
+					started = Result;
 					programProcess.BeginOutputReadLine();
 				}
 				return Result;
@@ -41,7 +43,7 @@ public class Debug {
 	
 			public bool Kill() {
 				bool Result = false;
-				if (!programProcess.HasExited)
+				if (started && !programProcess.HasExited) // не запущенный процесс не завершается
 					programProcess.Kill();
 				Result = true;
 				return Result;

@@ -34,6 +34,7 @@ public class RecentMenu : ToolStripMenuItem {
 				string OneRecent = ((string)(RecentKey.GetValue(ValueNames[i])));
 				AddFile(OneRecent);
 			}
+			RecentKey.Close();
 		}
 	}
 	
@@ -44,6 +45,7 @@ public class RecentMenu : ToolStripMenuItem {
 				"\\" + RecentFilesKey);
 		for (int i = 0, _for_end__ = (RecentFiles.Count - 1); i <= _for_end__; i++)
 			RecentKey.SetValue("OpenFile_№" + PABCSystem.PABCSystem.IntToStr(i), RecentFiles[i]);
+		RecentKey.Close();
 	}
 	
 			internal void Click(object sender, EventArgs args) {

@@ -24,7 +24,7 @@ public class IdeTests : IDisposable
 
     public IdeTests()
     {
-        Environment.CurrentDirectory = Gin.AppDir; // IDE запускается в папке с Examples и режимом подсветки PAS
+        Environment.CurrentDirectory = dir; // Examples и режим подсветки PAS IDE находит рядом с собой, а не в рабочей папке
         form = NewForm();
     }
 
@@ -135,6 +135,11 @@ public class IdeTests : IDisposable
         form.FindNext_Click(null, null);
         Assert.Equal(new TextLocation(0, 1), form.editor.ActiveTextAreaControl.Caret.Position);
         Assert.Equal("begin", Selected);
+        Text = "f(x) + (x";
+        form.findDlg.FindTextBox.Text = "(x";
+        form.findDlg.FindButton_Click(null, null);
+        Assert.Equal(new TextLocation(1, 0), form.editor.ActiveTextAreaControl.Caret.Position);
+        Assert.Equal("(x", Selected);
     }
 
     [Fact]
@@ -147,6 +152,11 @@ public class IdeTests : IDisposable
         Assert.Equal("x := 1;\nb := a + a;\n", Text);
         form.replaceDlg.ReplaceButton_Click(form.replaceDlg.ReplaceAllButton, null);
         Assert.Equal("x := 1;\nb := x + x;\n", Text);
+        Text = "f(a) + f(b)";
+        form.replaceDlg.FindTextBox.Text = "f(";
+        form.replaceDlg.ReplaceTextBox.Text = "f(f(";
+        form.replaceDlg.ReplaceButton_Click(form.replaceDlg.ReplaceAllButton, null);
+        Assert.Equal("f(f(a) + f(f(b)", Text);
         form.Replace_Click(null, null);
         form.replaceDlg.Close();
         form.Replace_Click(null, null);
@@ -220,6 +230,8 @@ public class IdeTests : IDisposable
         Assert.Equal("name?\nhi Ann", form.outputList.Text.Replace("\r", "").Trim());
         Assert.Equal(form.programOutputTab, form.outputControlTab.SelectedTab);
         Assert.False(form.miStop.Enabled || form.stopButton.Enabled);
+        form.input.Text = "late";
+        form.InputEnterBtn_Click(null, null); // программа уже завершилась
     }
 
     [Fact]
@@ -233,6 +245,9 @@ public class IdeTests : IDisposable
         Pump(() => exited);
         Assert.True(form.debuger.programProcess.HasExited);
         Assert.False(form.miStop.Enabled || form.stopButton.Enabled);
+        CompilerIDE.Debug missing = new CompilerIDE.Debug(Path.Combine(dir, "missing.exe"));
+        Assert.False(missing.Run());
+        Assert.True(missing.Kill());
     }
 
     [Fact]
