@@ -43,7 +43,7 @@ public class Debug {
 	
 			public bool Kill() {
 				bool Result = false;
-				if (started && !programProcess.HasExited) // не запущенный процесс не завершается
+				if (started && !programProcess.HasExited) // незапущенный процесс убивать нечего
 					programProcess.Kill();
 				Result = true;
 				return Result;
