@@ -15,7 +15,7 @@ using CompilerIDE;
 using CommonUnit;
 namespace GinCompiler
 {
-    [ToolMarker]
+    [GinCompilerAttribute]
     public class GinCompiler
     {
         public const string LibSource = "LibSource";
@@ -26,8 +26,6 @@ namespace GinCompiler
         public static Dictionary<string, string> CmdLineDict;
 
         public static char[] ColonSeparators;
-        public static object[] SpareObjectsA;
-        public static object[] SpareObjectsB;
         public static char[] CommaSeparators;
         public static char[] ReferenceSeparators;
         public static char[] Win32ResSeparators;
@@ -116,11 +114,9 @@ namespace GinCompiler
             var Success = false;
 
             CmdLineDict = new Dictionary<string, string>();
-            var str = "";
             foreach (var arg in CommandLineArgs)
             {
-                str = arg;
-                var splitted = str.Split(ColonSeparators = new Char[] { ':' }, 2); // значение может содержать ':' (C:\путь)
+                var splitted = arg.Split(ColonSeparators = new Char[] { ':' }, 2); // значение может содержать ':' (C:\путь)
                 if (splitted.Length == 1)
                     CmdLineDict[splitted[0].ToLower()] = "";
                 else
@@ -129,8 +125,7 @@ namespace GinCompiler
             }
 
             if (CommandLineArgs.Length == 0 || CmdLineDict.Count > CommandLineArgs.Length
-                || Success || CmdLineDict.ContainsKey("/?") || Success
-                || CmdLineDict.ContainsKey("/help") || Success || CmdLineDict.ContainsKey("help"))
+                || CmdLineDict.ContainsKey("/?") || CmdLineDict.ContainsKey("/help") || CmdLineDict.ContainsKey("help"))
             {
                 PrintHelp();
                 Environment.Exit(GinCompiler.ERROR_BAD_PARAMETERS);
@@ -244,10 +239,6 @@ namespace GinCompiler
             CompilerIDE_implementation______.CompilerIDE_implementation______.RunIde();
         }
 
-        public static void DoNothing()
-        {
-        }
-
         [STAThread]
         public static void Main()
         {
@@ -255,5 +246,5 @@ namespace GinCompiler
             RunCompiler();
         }
     }
-    public class ToolMarkerAttribute : System.Attribute { }
+    public class GinCompilerAttribute : System.Attribute { }
 }
