@@ -9,7 +9,7 @@ namespace AboutFormUnit_implementation______
     [AboutFormUnitImplementationAttribute]
     public class AboutFormUnit_implementation______
     {
-        public static void ShowAboutForm()
+        public static void __InitUnit__()
         {
         }
     }

@@ -12,7 +12,7 @@ namespace CompilerIDE_implementation______
     [CompilerIDEImplementationAttribute]
     public class CompilerIDE_implementation______
     {
-        public static void RunIde()
+        public static void __InitUnit__()
         {   
         }
     }

@@ -5,7 +5,7 @@ namespace CompilerUnit_implementation______
     [CompilerUnitImplementationAttribute]
     public class CompilerUnit_implementation______
     {
-        public static void Initialize()
+        public static void __InitUnit__()
         {
         }
     }

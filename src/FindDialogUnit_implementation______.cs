@@ -9,7 +9,7 @@ namespace FindDialogUnit_implementation______
     [FindDialogUnitImplementationAttribute]
     public class FindDialogUnit_implementation______
     {
-        public static void OpenFindDialog()
+        public static void __InitUnit__()
         {
         }
     }

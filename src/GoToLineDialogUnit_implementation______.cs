@@ -8,7 +8,7 @@ namespace GoToLineDialogUnit_implementation______
     [GoToLineDialogUnitImplementationAttribute]
     public class GoToLineDialogUnit_implementation______
     {
-        public static void OpenGoToLineDialog()
+        public static void __InitUnit__()
         {
         }
     }

@@ -9,7 +9,7 @@ namespace ReplaceDialogUnit_implementation______
     [ReplaceDialogUnitImplementationAttribute]
     public class ReplaceDialogUnit_implementation______
     {
-        public static void OpenReplaceDialog()
+        public static void __InitUnit__()
         {
         }
     }

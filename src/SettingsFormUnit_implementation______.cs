@@ -9,7 +9,7 @@ namespace SettingsFormUnit_implementation______
     [SettingsFormUnitImplementationAttribute]
     public class SettingsFormUnit_implementation______
     {
-        public static void ShowSettingsForm()
+        public static void __InitUnit__()
         {
         }
     }

@@ -230,13 +230,13 @@ namespace GinCompiler
             PABCSystem_implementation______.PABCSystem_implementation______.__InitUnit__();
             PABCExtensions_implementation______.PABCExtensions_implementation______.__InitUnit__();
             CommonUnit_implementation______.CommonUnit_implementation______.InitializeLookupTables();
-            CompilerUnit_implementation______.CompilerUnit_implementation______.Initialize();
-            GoToLineDialogUnit_implementation______.GoToLineDialogUnit_implementation______.OpenGoToLineDialog();
-            ReplaceDialogUnit_implementation______.ReplaceDialogUnit_implementation______.OpenReplaceDialog();
-            FindDialogUnit_implementation______.FindDialogUnit_implementation______.OpenFindDialog();
-            AboutFormUnit_implementation______.AboutFormUnit_implementation______.ShowAboutForm();
-            SettingsFormUnit_implementation______.SettingsFormUnit_implementation______.ShowSettingsForm();
-            CompilerIDE_implementation______.CompilerIDE_implementation______.RunIde();
+            CompilerUnit_implementation______.CompilerUnit_implementation______.__InitUnit__();
+            GoToLineDialogUnit_implementation______.GoToLineDialogUnit_implementation______.__InitUnit__();
+            ReplaceDialogUnit_implementation______.ReplaceDialogUnit_implementation______.__InitUnit__();
+            FindDialogUnit_implementation______.FindDialogUnit_implementation______.__InitUnit__();
+            AboutFormUnit_implementation______.AboutFormUnit_implementation______.__InitUnit__();
+            SettingsFormUnit_implementation______.SettingsFormUnit_implementation______.__InitUnit__();
+            CompilerIDE_implementation______.CompilerIDE_implementation______.__InitUnit__();
         }
 
         [STAThread]
