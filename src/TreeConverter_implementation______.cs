@@ -7,9 +7,7 @@ namespace TreeConverter_implementation______
     {
         public static bool NoVoidOrNil(Type _type)
         {
-			bool e = true;
-			
-			if (_type != typeof(void) && e && _type != null) return true;
+			if (_type != typeof(void) && _type != null) return true;
 			else return false;
         }
     }

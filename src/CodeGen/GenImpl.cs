@@ -295,7 +295,6 @@ namespace CodeGen
 
         internal void GenExpr(SExprNode Expr, params Type[] ExpectedTypes)
         {
-            bool AutoConvert = true;
             Type[] my_ExpectedTypes = ExpectedTypes.Clone() as Type[];
             if (Expr is SStringLiteral)
                 Emitter.Emit(OpCodes.Ldstr, (Expr as SStringLiteral).Value);
@@ -338,7 +337,7 @@ namespace CodeGen
                     else
                         Emitter.Emit(OpCodes.Ldsflda, GlobalSymbolTable[Name]);
                 }
-                else if ((Name.ToLower() == "result") && AutoConvert && GenResult)
+                else if ((Name.ToLower() == "result") && GenResult)
                 {
                     if (!Expr.IsDotExpr)
                         Emitter.Emit(OpCodes.Ldloc, ResultVar);
@@ -413,9 +412,9 @@ namespace CodeGen
                     return;
             }
             if (Array.IndexOf(my_ExpectedTypes, Expr._Type) == -1)
-                if (Array.IndexOf(my_ExpectedTypes, typeof(string)) != -1 && AutoConvert && Expr._Type != typeof(string))
+                if (Array.IndexOf(my_ExpectedTypes, typeof(string)) != -1 && Expr._Type != typeof(string))
                     return;
-                else if (Array.IndexOf(my_ExpectedTypes, typeof(double)) != -1 && AutoConvert && Expr._Type == typeof(System.Int32))
+                else if (Array.IndexOf(my_ExpectedTypes, typeof(double)) != -1 && Expr._Type == typeof(System.Int32))
                     Emitter.Emit(OpCodes.Conv_R8);
                 else
                     throw new Exception("Нельзя преобразовать тип " + Expr._Type.Name + " к  " + my_ExpectedTypes.ArrayToStr<Type>(","));
@@ -738,7 +737,6 @@ namespace CodeGen
 
         internal void GenMethod(SNetFunctionNode Mthd, bool EntryPoint)
         {
-            bool AutoConvert = true;
             Dictionary<int, Type> _ArgsTypes = ArgsTypes;
             Dictionary<string, int> _ArgsSymbolTable = ArgsSymbolTable;
             Dictionary<string, LocalBuilder> _SymbolTable = SymbolTable;
@@ -770,7 +768,7 @@ namespace CodeGen
             GenStmt(Mthd.Body, false);
             if (GenExitMark) // exit тоже возвращает result
                 Emitter.MarkLabel(ExitLabel);
-            if (Mthd.ReturnType != typeof(void) && AutoConvert && GenResult)
+            if (Mthd.ReturnType != typeof(void) && GenResult)
                 Emitter.Emit(OpCodes.Ldloc, ResultVar);
             else
                 Emitter.Emit(OpCodes.Nop);

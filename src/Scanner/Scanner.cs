@@ -166,7 +166,6 @@ namespace ScannerUnit
 		}
 		internal void Scan(string fname)
 		{
-			bool IdentArgRus = true;
 			ScanReader sr = new ScanReader(fname, CommonUnit.CommonUnit.Options.Codepage);
 
 			while (sr.Peek() != -1)
@@ -182,7 +181,7 @@ namespace ScannerUnit
 				else if (Char.IsLetter(curr) || curr == '_')
 				{
 					StringBuilder sb = new StringBuilder();
-					while ((Char.IsLetter(curr) || curr == '_' || (sb.Length > 0 && IdentArgRus && Char.IsDigit(curr))))
+					while ((Char.IsLetter(curr) || curr == '_' || (sb.Length > 0 && Char.IsDigit(curr))))
 					{
 						sb.Append(curr);
 						sr.Read();
@@ -247,7 +246,7 @@ namespace ScannerUnit
 						// директива сканирования
 						StringBuilder sb = new StringBuilder();
 						curr = (char)sr.Peek();
-						while ((Char.IsLetter(curr) || curr == '_' || curr == '.' || (sb.Length > 0 && IdentArgRus && Char.IsDigit(curr))))
+						while ((Char.IsLetter(curr) || curr == '_' || curr == '.' || (sb.Length > 0 && Char.IsDigit(curr))))
 						{
 							sb.Append(curr);
 							sr.Read();
@@ -277,7 +276,7 @@ namespace ScannerUnit
 								sr.Read();
 							}
 							else
-								while ((Char.IsLetter(curr) || curr == '_' || (sb.Length > 0 && IdentArgRus && Char.IsDigit(curr))))
+								while ((Char.IsLetter(curr) || curr == '_' || (sb.Length > 0 && Char.IsDigit(curr))))
 								{
 									sb.Append(curr);
 									sr.Read();
@@ -453,7 +452,7 @@ namespace ScannerUnit
 							sr.Read();
 							StringBuilder sb2 = new StringBuilder();
 							curr = (char)sr.Peek();
-							while ((Char.IsLetter(curr) || curr == '_' || (sb2.Length > 0 && IdentArgRus && Char.IsDigit(curr))))
+							while ((Char.IsLetter(curr) || curr == '_' || (sb2.Length > 0 && Char.IsDigit(curr))))
 							{
 								sb2.Append(curr);
 								sr.Read();

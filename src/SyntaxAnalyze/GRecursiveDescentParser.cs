@@ -126,11 +126,10 @@ namespace SyntaxAnalyze
                 }
                 public static void ProcessExpressionNode(GParser parser, ExpressionStructurer owner, ref ASyntaxTree.ExpressionsNode ExprNode, int i, bool Unar)
                 {
-                    bool inner = false;
                     var grouper = new ExpressionStructurer.OperatorGrouper(owner);
                     (ExprNode.Nodes[i] as ASyntaxTree.ExpressionsNode).Nodes = new List<ASyntaxTree.ExpressionNode>();
                     if ((ExprNode.Nodes[i] is ASyntaxTree.LogicalOperation) && ((ExprNode.Nodes[i] as ASyntaxTree.LogicalOperation).Action == ASyntaxTree.LogicalOperations.logic_not) ||
-                                    (ExprNode.Nodes[i] is ASyntaxTree.AddBinaryOperation) && ((ExprNode.Nodes[i] as ASyntaxTree.AddBinaryOperation).Action == ASyntaxTree.AddBinaryOperations.Subtraction) && (i - 1 < 0) || inner || Unar)
+                                    (ExprNode.Nodes[i] is ASyntaxTree.AddBinaryOperation) && ((ExprNode.Nodes[i] as ASyntaxTree.AddBinaryOperation).Action == ASyntaxTree.AddBinaryOperations.Subtraction) && (i - 1 < 0) || Unar)
                     {
                         var t = ExprNode.Nodes[i + 1];
                         if (((ExprNode.Nodes[i + 1] is ASyntaxTree.LogicalOperation) && ((ExprNode.Nodes[i + 1] as ASyntaxTree.LogicalOperation).Action == ASyntaxTree.LogicalOperations.logic_not)) ||

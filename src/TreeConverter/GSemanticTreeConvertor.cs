@@ -203,12 +203,11 @@ namespace TreeConverter
         }
         internal void InitNamespaces(Assembly _Assembly)
         {
-            bool isPublic = true;
             Type[] TS;
             TS = _Assembly.GetTypes();
             foreach (Type t in TS)
             {
-                if ((t.IsVisible) &&  (isPublic && t.IsPublic))
+                if ((t.IsVisible) &&  (t.IsPublic))
                 {
                     if (t.Namespace == null) // тип вне пространства имён - по одному имени
                     {
@@ -340,7 +339,6 @@ namespace TreeConverter
         internal SStmtNode ConvertSubIdentNode(Type _type, IdentNode Ident, int IdentParseIndex, bool ForRead)
         {
             SStmtNode stmt = null;
-            bool isArray = true;
             if (Ident.IdentList.Count < 1)
                 throw new SemanticException("ожидался идентификатор", Ident);
             string IdentName = Ident.IdentList[IdentParseIndex];
@@ -433,7 +431,7 @@ namespace TreeConverter
             // array access
             // индекс к массивама, и это точно массив
             if ((Index.Count > 0) && (Ident.IdentList.Count - 1 == IdentParseIndex))
-                if (stmt is SExprNode && isArray && TreeConverter_implementation______.TreeConverter_implementation______.NoVoidOrNil(((SExprNode)(stmt))._Type))
+                if (stmt is SExprNode && TreeConverter_implementation______.TreeConverter_implementation______.NoVoidOrNil(((SExprNode)(stmt))._Type))
                     if (((SExprNode)(stmt))._Type.IsArray)
                     {
                         SArrayElemNode arr = new SArrayElemNode();
@@ -445,7 +443,7 @@ namespace TreeConverter
             // это тогда, когда нужно обратиться к свойству свойства, свойству метода и т.д.
             if (Ident.IdentList.Count - 1 > IdentParseIndex)
             {
-                if (stmt is SExprNode && isArray && TreeConverter_implementation______.TreeConverter_implementation______.NoVoidOrNil(((SExprNode)(stmt))._Type))
+                if (stmt is SExprNode && TreeConverter_implementation______.TreeConverter_implementation______.NoVoidOrNil(((SExprNode)(stmt))._Type))
                 {
                     SExprNode s = ((SExprNode)(stmt));
                     stmt = new SDotNode();
@@ -463,7 +461,7 @@ namespace TreeConverter
             {
                 if (Ident.SubIdentNode != null)
                 {
-                    if (stmt is SExprNode && isArray && TreeConverter_implementation______.TreeConverter_implementation______.NoVoidOrNil(((SExprNode)(stmt))._Type))
+                    if (stmt is SExprNode && TreeConverter_implementation______.TreeConverter_implementation______.NoVoidOrNil(((SExprNode)(stmt))._Type))
                     {
                         SExprNode s = ((SExprNode)(stmt));
                         stmt = new SDotNode();
@@ -646,7 +644,6 @@ namespace TreeConverter
 		}
 
         internal SStmtNode ConvertIdentNode(IdentNode Ident, Boolean ForRead) {
-            Boolean isArray = false;
 			SStmtNode stmt = null;
 			string IdentName = "";
 			for (var i = 0; i <= Ident.IdentList.Count - 1; i++)
@@ -657,7 +654,7 @@ namespace TreeConverter
 					IdentName = IdentName + "." + Ident.IdentList[i];
 				string ln = IdentName.ToLower();
 				
-				if (TreeConverter.namespaces.Contains(ln) || isArray || usesAliases.ContainsKey(ln))
+				if (TreeConverter.namespaces.Contains(ln) || usesAliases.ContainsKey(ln))
 					continue;
 				
 				if (Variables.ContainsKey(ln))
@@ -714,7 +711,6 @@ namespace TreeConverter
 		}
 
         internal SExprNode ConvertExpressionNode(ExpressionNode Expr) {
-            Boolean NeedConvert = false;
             SExprNode result = null;
             if (Expr is StringLiteral) {
                 SStringLiteral sl = new SStringLiteral();
@@ -830,14 +826,14 @@ namespace TreeConverter
                         SAddBinaryOperation addop = new SAddBinaryOperation();
                         addop.Operands = Operands;
                         addop.Action = ((AddBinaryOperation)Expr).Action;
-                        if (addop.Action == AddBinaryOperations.Addition && (addop.Operands[0]._Type == typeof(string) || NeedConvert || addop.Operands[1]._Type == typeof(string)))
+                        if (addop.Action == AddBinaryOperations.Addition && (addop.Operands[0]._Type == typeof(string) || addop.Operands[1]._Type == typeof(string)))
                             addop._Type = typeof(string);
                         else
                         if (addop.Action == AddBinaryOperations.Subtraction && addop.Operands.Count == 1)
                             addop._Type = addop.Operands[0]._Type;
                         else
                         if (addop.Operands[0]._Type == typeof(double))
-                            if (addop.Operands[1]._Type == typeof(int) || NeedConvert || addop.Operands[1]._Type == typeof(double))
+                            if (addop.Operands[1]._Type == typeof(int) || addop.Operands[1]._Type == typeof(double))
                                 addop._Type = typeof(double);
                             else
                                 throw new SemanticException("ошибкин", Expr);
@@ -862,7 +858,7 @@ namespace TreeConverter
                         mulop.Operands = Operands;
                         mulop.Action = ((MulBinaryOperation)Expr).Action;
                         if (mulop.Operands[0]._Type == typeof(double))
-                            if (mulop.Operands[1]._Type == typeof(int) || NeedConvert || mulop.Operands[1]._Type == typeof(double))
+                            if (mulop.Operands[1]._Type == typeof(int) || mulop.Operands[1]._Type == typeof(double))
                                     mulop._Type = typeof(double);
                                 else
                                     throw new SemanticException("ошибкин", Expr);
@@ -1239,7 +1235,6 @@ namespace TreeConverter
 
         internal SNetFunctionNode ConvertFunctionNode(NetFunctionNode Func)
         {
-            Boolean ReturnResult = true;
             SNetFunctionNode result = new SNetFunctionNode();
             result.Name = Func.Name;
             if (Func.IsFunction)
@@ -1284,7 +1279,7 @@ namespace TreeConverter
                             }
                         }
             }
-            if (Func.IsFunction && ReturnResult && result.ReturnType != typeof(void))
+            if (Func.IsFunction && result.ReturnType != typeof(void))
             {
                 SVariableNode var = new SVariableNode();
                 var._Type = result.ReturnType;
