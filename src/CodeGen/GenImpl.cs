@@ -119,28 +119,28 @@ namespace CodeGen
                     if (Expr._Type == typeof(System.Int32) || Expr._Type == typeof(System.Double))
                     {
                         if (Expr is SAddBinaryOperation)
-                            switch ((int)(Expr as SAddBinaryOperation).Action)
+                            switch ((Expr as SAddBinaryOperation).Action)
                             {
-                                case (int)AddBinaryOperations.Addition:
+                                case AddBinaryOperations.Addition:
                                     {
                                         Emitter.Emit(OpCodes.Add);
                                         break;
                                     }
-                                case (int)AddBinaryOperations.Subtraction:
+                                case AddBinaryOperations.Subtraction:
                                     {
                                         Emitter.Emit(OpCodes.Sub);
                                         break;
                                     }
                             }
                         else if (Expr is SMulBinaryOperation)
-                            switch ((int)(Expr as SMulBinaryOperation).Action)
+                            switch ((Expr as SMulBinaryOperation).Action)
                             {
-                                case (int)MulBinaryOperations.Multiplication:
+                                case MulBinaryOperations.Multiplication:
                                     {
                                         Emitter.Emit(OpCodes.Mul);
                                         break;
                                     }
-                                case (int)MulBinaryOperations.Division:
+                                case MulBinaryOperations.Division:
                                     {
                                         Emitter.Emit(OpCodes.Div);
                                         break;
@@ -172,14 +172,14 @@ namespace CodeGen
                 {
                     GenExpr(Expr.Operands[0], typeof(System.Int32));
                     GenExpr(Expr.Operands[1], typeof(System.Int32));
-                    switch ((int)(Expr as SIntegerOperation).Action)
+                    switch ((Expr as SIntegerOperation).Action)
                     {
-                        case (int)IntegerOperations.DivisionInteger:
+                        case IntegerOperations.DivisionInteger:
                             {
                                 Emitter.Emit(OpCodes.Div);
                                 break;
                             }
-                        case (int)IntegerOperations.ModInteger:
+                        case IntegerOperations.ModInteger:
                             {
                                 Emitter.Emit(OpCodes.Rem);
                                 break;
@@ -195,38 +195,38 @@ namespace CodeGen
                 {
                     GenExpr(Expr.Operands[0], Expr.Operands[0]._Type);
                     GenExpr(Expr.Operands[1], Expr.Operands[1]._Type);
-                    switch ((int)(Expr as SCompareOperation).Action)
+                    switch ((Expr as SCompareOperation).Action)
                     {
-                        case (int)CompareOperations.Equal:
+                        case CompareOperations.Equal:
                             {
                                 Emitter.Emit(OpCodes.Ceq);
                                 break;
                             }
-                        case (int)CompareOperations.NoEqual:
+                        case CompareOperations.NoEqual:
                             {
                                 Emitter.Emit(OpCodes.Ceq);
                                 Emitter.Emit(OpCodes.Ldc_I4, 0);
                                 Emitter.Emit(OpCodes.Ceq);
                                 break;
                             }
-                        case (int)CompareOperations.GreaterThan:
+                        case CompareOperations.GreaterThan:
                             {
                                 Emitter.Emit(OpCodes.Cgt);
                                 break;
                             }
-                        case (int)CompareOperations.GreaterThanOrEqual:
+                        case CompareOperations.GreaterThanOrEqual:
                             {
                                 Emitter.Emit(OpCodes.Clt);
                                 Emitter.Emit(OpCodes.Ldc_I4, 0);
                                 Emitter.Emit(OpCodes.Ceq);
                                 break;
                             }
-                        case (int)CompareOperations.LessThan:
+                        case CompareOperations.LessThan:
                             {
                                 Emitter.Emit(OpCodes.Clt);
                                 break;
                             }
-                        case (int)CompareOperations.LessThanOrEqual:
+                        case CompareOperations.LessThanOrEqual:
                             {
                                 Emitter.Emit(OpCodes.Cgt);
                                 Emitter.Emit(OpCodes.Ldc_I4, 0);
@@ -253,9 +253,9 @@ namespace CodeGen
                 }
                 else if (Expr.Operands.Count == 2)
                 {
-                    switch ((int)(Expr as SLogicalOperation).Action)
+                    switch ((Expr as SLogicalOperation).Action)
                     {
-                        case (int)LogicalOperations.logic_and:
+                        case LogicalOperations.logic_and:
                             {
                                 GenExpr(Expr.Operands[0], typeof(System.Boolean));
                                 Label Label1 = Emitter.DefineLabel();
@@ -266,7 +266,7 @@ namespace CodeGen
                                 Emitter.MarkLabel(Label1);
                                 break;
                             }
-                        case (int)LogicalOperations.logic_or:
+                        case LogicalOperations.logic_or:
                             {
                                 GenExpr(Expr.Operands[0], typeof(System.Boolean));
                                 Label Label1 = Emitter.DefineLabel();
@@ -277,7 +277,7 @@ namespace CodeGen
                                 Emitter.MarkLabel(Label1);
                                 break;
                             }
-                        case (int)LogicalOperations.logic_xor:
+                        case LogicalOperations.logic_xor:
                             {
                                 GenExpr(Expr.Operands[0], typeof(System.Boolean));
                                 GenExpr(Expr.Operands[1], typeof(System.Boolean));
@@ -761,7 +761,7 @@ namespace CodeGen
                 ArgsSymbolTable[Mthd.ParametersType[i].Name] = i;
                 ArgsTypes[i] = Mthd.ParametersType[i]._Type;
             }
-            methodBuilder = (Mthd).MthdBuilder;
+            methodBuilder = Mthd.MthdBuilder;
             if (EntryPoint)
                 Asmb.SetEntryPoint(methodBuilder, PEFileKind);
             Emitter = methodBuilder.GetILGenerator();
@@ -848,14 +848,14 @@ namespace CodeGen
             foreach (SFunctionNode SGeneric_Function in Module.SGeneric_Functions)
                 SGeneric_Function.TypBuilder = TypeBuilder;
             if (Module is SProgramTree)
-                GenMethod(Module.SGeneric_Functions[0] as SFunctionNode, true);
+                GenMethod(Module.SGeneric_Functions[0], true);
             else
-                GenMethod(Module.SGeneric_Functions[0] as SFunctionNode, false);
+                GenMethod(Module.SGeneric_Functions[0], false);
             
             if (!(Module is SProgramTree))
                 for (int i = 1; i <= Module.SGeneric_Functions.Count - 1; i++)
                 {
-                    GenMethod(Module.SGeneric_Functions[i] as SFunctionNode, false);
+                    GenMethod(Module.SGeneric_Functions[i], false);
                 }
 
             TypeBuilder.CreateType();

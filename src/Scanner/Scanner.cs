@@ -240,7 +240,7 @@ namespace ScannerUnit
 				else if (curr == '{')
 				{
 					sr.Read();
-					if ((ushort)sr.Peek() == (ushort)'$')
+					if (sr.Peek() == '$')
 					{
 						sr.Read();
 						// директива сканирования
@@ -254,9 +254,9 @@ namespace ScannerUnit
 						}
 						string DirectiveName = sb.ToString();
 						string Value = "";
-						if ((ushort)sr.Peek() != (ushort)'}')
+						if (sr.Peek() != '}')
 						{
-							if ((ushort)sr.Read() != (ushort)' ')
+							if (sr.Read() != ' ')
 								throw new ScannerException("Ожидался пробел", new TextPos(sr.Line, sr.Column));
 							sb = new StringBuilder();
 							curr = (char)sr.Peek();
@@ -283,7 +283,7 @@ namespace ScannerUnit
 									curr = (char)sr.Peek();
 								}
 
-							if ((ushort)sr.Read() != (ushort)'}')
+							if (sr.Read() != '}')
 								throw new ScannerException("Ожидалось \"}\"", new TextPos(sr.Line, sr.Column));
 							Value = sb.ToString();
 						}
@@ -302,13 +302,13 @@ namespace ScannerUnit
 					}
 					else // комментарий типа {}
 					{
-						while ((ushort)sr.Peek() != (ushort)'}')
+						while (sr.Peek() != '}')
 						{
 							if (sr.Peek() == -1)
 								throw new ScannerException("Обнаружен незаканчивающийся комментарий типа фигурные скобки", new TextPos(sr.Line, sr.Column));
-							if ((ushort)sr.Read() == (ushort)'/')
-								if ((ushort)sr.Peek() == (ushort)'/')
-								while (sr.Peek() != -1 && sr.Read() != (ushort)'\n')
+							if (sr.Read() == '/')
+								if (sr.Peek() == '/')
+								while (sr.Peek() != -1 && sr.Read() != '\n')
 								{
 									if (sr.Peek() == -1)
 										throw new ScannerException("Обнаружен незаканчивающийся комментарий типа фигурные скобки", new TextPos(sr.Line, sr.Column));
@@ -338,7 +338,7 @@ namespace ScannerUnit
 							break;
 						case '+':
 							sr.Read();
-							if ((ushort)sr.Peek() == (ushort)'=')
+							if (sr.Peek() == '=')
 							{
 								sr.Read();
 								tk.Kind = TokenKind.ADD_ASSIGN_OP;
@@ -348,7 +348,7 @@ namespace ScannerUnit
 							break;
 						case '-':
 							sr.Read();
-							if ((ushort)sr.Peek() == (ushort)'=')
+							if (sr.Peek() == '=')
 							{
 								sr.Read();
 								tk.Kind = TokenKind.SUB_ASSIGN_OP;
@@ -358,7 +358,7 @@ namespace ScannerUnit
 							break;
 						case '*':
 							sr.Read();
-							if ((ushort)sr.Peek() == (ushort)'=')
+							if (sr.Peek() == '=')
 							{
 								sr.Read();
 								tk.Kind = TokenKind.MUL_ASSIGN_OP;
@@ -368,12 +368,12 @@ namespace ScannerUnit
 							break;
 						case '/':
 							sr.Read();
-							if ((ushort)sr.Peek() == (ushort)'/')
+							if (sr.Peek() == '/')
 							{
-								while (sr.Peek() != -1 && sr.Read() != (ushort)'\n')
+								while (sr.Peek() != -1 && sr.Read() != '\n')
 								{ }
 							}
-							else if ((ushort)sr.Peek() == (ushort)'=')
+							else if (sr.Peek() == '=')
 							{
 								sr.Read();
 								tk.Kind = TokenKind.DIV_ASSIGN_OP;
@@ -383,7 +383,7 @@ namespace ScannerUnit
 							break;
 						case ':':
 							sr.Read();
-							if ((ushort)sr.Peek() == (ushort)'=')
+							if (sr.Peek() == '=')
 							{
 								sr.Read();
 								tk.Kind = TokenKind.ASSIGN;
@@ -397,12 +397,12 @@ namespace ScannerUnit
 							break;
 						case '<':
 							sr.Read();
-							if ((ushort)sr.Peek() == (ushort)'=')
+							if (sr.Peek() == '=')
 							{
 								sr.Read();
 								tk.Kind = TokenKind.TK_LESS_THAN_OR_EQUAL;
 							}
-							else if ((ushort)sr.Peek() == (ushort)'>')
+							else if (sr.Peek() == '>')
 							{
 								sr.Read();
 								tk.Kind = TokenKind.TK_NO_EQUAL;
@@ -412,7 +412,7 @@ namespace ScannerUnit
 							break;
 						case '>':
 							sr.Read();
-							if ((ushort)sr.Peek() == (ushort)'=')
+							if (sr.Peek() == '=')
 							{
 								sr.Read();
 								tk.Kind = TokenKind.TK_GREATER_THAN_OR_EQUAL;

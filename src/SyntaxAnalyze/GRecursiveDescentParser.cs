@@ -151,7 +151,7 @@ namespace SyntaxAnalyze
                         ExprNode.Nodes.Remove(t2);
                         i--;
                     }
-                    else throw new ParserException("Для операции требуется 2 операнда", (Location)ExprNode.Nodes[i]);
+                    else throw new ParserException("Для операции требуется 2 операнда", ExprNode.Nodes[i]);
                 }
             }
         }

@@ -553,7 +553,7 @@ namespace TreeConverter
                                 result.ParametersType.Add(sparam);
                             }
                         }
-			Methods[(FunctionNode)Func] = result;
+			Methods[Func] = result;
 			return result;
 		}
 
@@ -1286,7 +1286,7 @@ namespace TreeConverter
                 var.Name = "result";
                 VarToList("result", var);
             }
-            Methods[(FunctionNode)Func] = (result);
+            Methods[Func] = result;
             result.Body = ConvertStatementNode(Func.Body);
             LocalVars = savedLocalVars;
             Variables = savedVariables;
