@@ -582,10 +582,8 @@ namespace CompilerIDE
 				miHelpFile, miExamples, new System.Windows.Forms.ToolStripSeparator(), miAbout
 							  });
 			string[] exampleFiles = Directory.GetFiles(Path.Combine(appDir, "Examples"), "*.pas");
-			String exampleFile = "";
-			foreach (String fileName in exampleFiles)
+			foreach (String exampleFile in exampleFiles)
 			{
-				exampleFile = fileName;
 				System.Windows.Forms.ToolStripMenuItem miExample = new System.Windows.Forms.ToolStripMenuItem(Path.GetFileName(exampleFile), new Bitmap(PABCSystem.PABCSystem.GetResourceStream("example.png")), new EventHandler(form.Examples_Click));
 				miExample.Tag = Path.GetFullPath(exampleFile);
 				miExamples.DropDownItems.Add(miExample);

@@ -126,7 +126,6 @@ namespace SyntaxAnalyze
                 }
                 public static void ProcessExpressionNode(GParser parser, ExpressionStructurer owner, ref ASyntaxTree.ExpressionsNode ExprNode, int i, bool Unar)
                 {
-                    var grouper = new ExpressionStructurer.OperatorGrouper(owner);
                     (ExprNode.Nodes[i] as ASyntaxTree.ExpressionsNode).Nodes = new List<ASyntaxTree.ExpressionNode>();
                     if ((ExprNode.Nodes[i] is ASyntaxTree.LogicalOperation) && ((ExprNode.Nodes[i] as ASyntaxTree.LogicalOperation).Action == ASyntaxTree.LogicalOperations.logic_not) ||
                                     (ExprNode.Nodes[i] is ASyntaxTree.AddBinaryOperation) && ((ExprNode.Nodes[i] as ASyntaxTree.AddBinaryOperation).Action == ASyntaxTree.AddBinaryOperations.Subtraction) && (i - 1 < 0) || Unar)
@@ -134,7 +133,7 @@ namespace SyntaxAnalyze
                         var t = ExprNode.Nodes[i + 1];
                         if (((ExprNode.Nodes[i + 1] is ASyntaxTree.LogicalOperation) && ((ExprNode.Nodes[i + 1] as ASyntaxTree.LogicalOperation).Action == ASyntaxTree.LogicalOperations.logic_not)) ||
                                     ((ExprNode.Nodes[i + 1] is ASyntaxTree.AddBinaryOperation) && ((ExprNode.Nodes[i + 1] as ASyntaxTree.AddBinaryOperation).Action == ASyntaxTree.AddBinaryOperations.Subtraction)))
-                            ProcessExpressionNode(parser, grouper.Owner, ref ExprNode, i + 1, true);
+                            ProcessExpressionNode(parser, owner, ref ExprNode, i + 1, true);
                         (ExprNode.Nodes[i] as ASyntaxTree.ExpressionsNode).Nodes.Add(t);
                         ExprNode.Nodes.Remove(t);
                     }
@@ -143,7 +142,7 @@ namespace SyntaxAnalyze
                         var t = ExprNode.Nodes[i - 1];
                         if (((ExprNode.Nodes[i + 1] is ASyntaxTree.LogicalOperation) && ((ExprNode.Nodes[i + 1] as ASyntaxTree.LogicalOperation).Action == ASyntaxTree.LogicalOperations.logic_not)) ||
                                     ((ExprNode.Nodes[i + 1] is ASyntaxTree.AddBinaryOperation) && ((ExprNode.Nodes[i + 1] as ASyntaxTree.AddBinaryOperation).Action == ASyntaxTree.AddBinaryOperations.Subtraction)))
-                            ProcessExpressionNode(parser, grouper.Owner, ref ExprNode, i + 1, true);
+                            ProcessExpressionNode(parser, owner, ref ExprNode, i + 1, true);
                         var t2 = ExprNode.Nodes[i + 1];
                         (ExprNode.Nodes[i] as ASyntaxTree.ExpressionsNode).Nodes.Add(t);
                         (ExprNode.Nodes[i] as ASyntaxTree.ExpressionsNode).Nodes.Add(t2);

@@ -385,10 +385,8 @@ namespace TreeConverter
                 }
                 else
                 {
-                    Type t = _type;
-                    MemberInfo[] flds = t.GetMembers(BindingFlags.Public | BindingFlags.Static);
-                    Type typ = t;
-                    MemberInfo[] br = typ.GetMember(IdentName, BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                    MemberInfo[] flds = _type.GetMembers(BindingFlags.Public | BindingFlags.Static);
+                    MemberInfo[] br = _type.GetMember(IdentName, BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance | BindingFlags.IgnoreCase);
                     if (br.Length == 1 && br[0] is FieldInfo && ((FieldInfo)br[0]).IsLiteral)
                     { // константа (член перечисления, const) даёт своё значение
                         object value = ((FieldInfo)br[0]).GetRawConstantValue();
@@ -1375,7 +1373,6 @@ namespace TreeConverter
 
                 public static Assembly SafelyAssemblyLoad(GConverter converter, AssemblyLoader loader, String path)
                 {
-                    AssemblyFileLoader fileLoader = new AssemblyFileLoader(loader);
                     Assembly Result;
                     FileStream FS = File.OpenRead(path);
                     Byte[] BFile = new Byte[((Int32)(FS.Length))];
