@@ -19,7 +19,7 @@ public class RecentMenu : ToolStripMenuItem {
 	}
 	
 	public RecentMenu(string MenuName, string RegAppName, RecentOpenFile OpenProc) : 
-			base("История") {
+			base(MenuName) {
 		EnsureAppName();
 		this.RegAppName = RegAppName;
 		RecentFiles = new StringCollection();
@@ -44,7 +44,7 @@ public class RecentMenu : ToolStripMenuItem {
 		RegistryKey RecentKey = Registry.CurrentUser.CreateSubKey("Software\\" + RegAppName + 
 				"\\" + RecentFilesKey);
 		for (int i = 0, _for_end__ = (RecentFiles.Count - 1); i <= _for_end__; i++)
-			RecentKey.SetValue("OpenFile_№" + PABCSystem.PABCSystem.IntToStr(i), RecentFiles[i]);
+			RecentKey.SetValue(FilesName + PABCSystem.PABCSystem.IntToStr(i), RecentFiles[i]);
 		RecentKey.Close();
 	}
 	
