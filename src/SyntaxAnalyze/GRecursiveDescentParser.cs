@@ -21,15 +21,15 @@ namespace SyntaxAnalyze
             index = 0;
             isUnit = false;
         }
-        internal bool ExceptKW(Token TK, TokenKind KW)
+        internal bool ExpectKW(Token TK, TokenKind KW)
         {
             if (TK.Kind != KW) throw new ParserException("ожидалось \"" + CommonUnit.CommonUnit.TokenKind2Str(KW) + "\"", TK);
             index++;
             return false;
         }
-        internal bool ExceptKW(TokenKind KW)
+        internal bool ExpectKW(TokenKind KW)
         {
-            if (index < tokens.Count) return ExceptKW(tokens[index], KW);
+            if (index < tokens.Count) return ExpectKW(tokens[index], KW);
             else throw new Exception("неожиданный конец, ожидалось \"" + CommonUnit.CommonUnit.TokenKind2Str(KW) + "\"");
         }
         internal ASyntaxTree.TypeExpression ParseTypeExpression()
@@ -49,7 +49,7 @@ namespace SyntaxAnalyze
                         if (tokens[index].Kind != TokenKind.SQUARE_BRACKET_CLOSE)
                         {
                             texpr.IndexExpr = ParseExpression();
-                            ExceptKW(TokenKind.SQUARE_BRACKET_CLOSE);
+                            ExpectKW(TokenKind.SQUARE_BRACKET_CLOSE);
                         }
                         else index++;
                         if ((tokens[index].Kind == TokenKind.STRING_IDENT) && ((((string)tokens[index].Data).ToLower() == "of")))
@@ -88,7 +88,7 @@ namespace SyntaxAnalyze
                             index += 2;
                         }
                         texpr.TypeName = str;
-                        ExceptKW(TokenKind.STRING_IDENT);
+                        ExpectKW(TokenKind.STRING_IDENT);
                         index--;
                         texpr.TypeName = texpr.TypeName + (string)tokens[index].Data;
                         index++;
@@ -388,9 +388,9 @@ namespace SyntaxAnalyze
                             {
                                 index++;
                                 var New = new ASyntaxTree.TypeOfNode();
-                                ExceptKW(TokenKind.PAREN_OPEN);
+                                ExpectKW(TokenKind.PAREN_OPEN);
                                 New.TypeExpr = ParseTypeExpression();
-                                ExceptKW(TokenKind.PAREN_CLOSE);
+                                ExpectKW(TokenKind.PAREN_CLOSE);
                                 ExprNode.Nodes.Add(New);
                                 index--;
                             }
@@ -398,9 +398,9 @@ namespace SyntaxAnalyze
                             {
                                 index++;
                                 var New = new ASyntaxTree.SizeOfNode();
-                                ExceptKW(TokenKind.PAREN_OPEN);
+                                ExpectKW(TokenKind.PAREN_OPEN);
                                 New.TypeExpr = ParseTypeExpression();
-                                ExceptKW(TokenKind.PAREN_CLOSE);
+                                ExpectKW(TokenKind.PAREN_CLOSE);
                                 ExprNode.Nodes.Add(New);
                                 index--;
                             }
@@ -449,7 +449,7 @@ namespace SyntaxAnalyze
                 ident.IdentList.Add((string)tokens[index].Data);//простой случай
                 index += 2;
             }
-            this.ExceptKW(TokenKind.STRING_IDENT);
+            this.ExpectKW(TokenKind.STRING_IDENT);
             index--;
             ident.IdentList.Add((string)tokens[index].Data);
             index++;
@@ -463,7 +463,7 @@ namespace SyntaxAnalyze
                         if (!(index < tokens.Count)) break;
                         ident.BracketList.Add(this.ParseExpression());
                         if ((index < tokens.Count) && (tokens[index].Kind == TokenKind.COMMA)) index++;
-                        else { this.ExceptKW(TokenKind.PAREN_CLOSE); break; }
+                        else { this.ExpectKW(TokenKind.PAREN_CLOSE); break; }
                     }
                 else index++;
             }
@@ -477,7 +477,7 @@ namespace SyntaxAnalyze
                         if (!(index < tokens.Count)) break;
                         ident.SquareBracketList.Add(this.ParseExpression());
                         if ((index < tokens.Count) && (tokens[index].Kind == TokenKind.COMMA)) index++;
-                        else { this.ExceptKW(TokenKind.SQUARE_BRACKET_CLOSE); break; }
+                        else { this.ExpectKW(TokenKind.SQUARE_BRACKET_CLOSE); break; }
                     }
                 else index++;
             }
@@ -502,7 +502,7 @@ namespace SyntaxAnalyze
                 index++;
                 if (tokens[index].Kind == TokenKind.COMMA) index++; else break;
             }
-            this.ExceptKW(TokenKind.COLON);
+            this.ExpectKW(TokenKind.COLON);
             ASyntaxTree.TypeExpression te = this.ParseTypeExpression();
             if (idList.Count == 1)
             {
@@ -536,9 +536,9 @@ namespace SyntaxAnalyze
                         {
                             if (!((index < tokens.Count) && (tokens[index].Kind != TokenKind.KW_END))) break;
                             Bracket.Statements.Add(ParseStatement(true));
-                            ExceptKW(TokenKind.SEMI);
+                            ExpectKW(TokenKind.SEMI);
                         }
-                        ExceptKW(TokenKind.KW_END);
+                        ExpectKW(TokenKind.KW_END);
                         ret = Bracket;
                         break;
                     }
@@ -549,7 +549,7 @@ namespace SyntaxAnalyze
                         while (true)
                         {
                             if (!(index < tokens.Count)) break;
-                            ExceptKW(TokenKind.STRING_IDENT);
+                            ExpectKW(TokenKind.STRING_IDENT);
                             index--;
                             Idents.Add((string)tokens[index].Data);
                             index++;
@@ -581,7 +581,7 @@ namespace SyntaxAnalyze
                         index++;
                         var If = new ASyntaxTree.IfNode();
                         If.Condition = ParseExpression();//условие
-                        this.ExceptKW(TokenKind.KW_THEN);
+                        this.ExpectKW(TokenKind.KW_THEN);
                         If.ThenBody = ParseStatement(false);
                         if ((index < tokens.Count) && (tokens[index].Kind == TokenKind.KW_ELSE))
                         {
@@ -595,7 +595,7 @@ namespace SyntaxAnalyze
                     {
                         index++;
                         var goto_ = new ASyntaxTree.GotoNode();
-                        ExceptKW(TokenKind.STRING_IDENT);
+                        ExpectKW(TokenKind.STRING_IDENT);
                         index--;
                         goto_.Name = (string)tokens[index].Data;
                         index++;
@@ -612,18 +612,18 @@ namespace SyntaxAnalyze
                             For.DeclareCounter = true;
                         }
                         else For.DeclareCounter = false;
-                        ExceptKW(TokenKind.STRING_IDENT);
+                        ExpectKW(TokenKind.STRING_IDENT);
                         index--;
                         For.CounterName = (string)tokens[index].Data;
                         index++;
-                        this.ExceptKW(TokenKind.ASSIGN);
+                        this.ExpectKW(TokenKind.ASSIGN);
                         For.FromExpression = ParseExpression();
                         if ((index >= tokens.Count) || ((tokens[index].Kind != TokenKind.KW_TO) && (tokens[index].Kind != TokenKind.KW_DOWNTO)))
                             throw new ParserException("ожидалось \"to\" или \"downto\" ",  tokens[index]);
                         For.DownTo = tokens[index].Kind == TokenKind.KW_DOWNTO;
                         index++;
                         For.ToExpression = ParseExpression();
-                        ExceptKW(TokenKind.KW_DO);
+                        ExpectKW(TokenKind.KW_DO);
                         For.Body = ParseStatement(false);
                         ret = For;
                         break;
@@ -638,10 +638,10 @@ namespace SyntaxAnalyze
                         {
                             if (!((index < tokens.Count) && (tokens[index].Kind != TokenKind.KW_UNTIL))) break;
                             Statements.Statements.Add(ParseStatement(true));
-                            ExceptKW(TokenKind.SEMI);
+                            ExpectKW(TokenKind.SEMI);
                         }
                         While.Body = Statements;
-                        ExceptKW(TokenKind.KW_UNTIL);
+                        ExpectKW(TokenKind.KW_UNTIL);
                         While.Condition = ParseExpression();
                         ret = While;
                         break;
@@ -651,7 +651,7 @@ namespace SyntaxAnalyze
                         index++;
                         var While = new ASyntaxTree.WhileNode();
                         While.Condition = ParseExpression();
-                        ExceptKW(TokenKind.KW_DO);
+                        ExpectKW(TokenKind.KW_DO);
                         While.Body = ParseStatement(false);
                         ret = While;
                         break;
@@ -666,7 +666,7 @@ namespace SyntaxAnalyze
                         {
                             if (!((index < tokens.Count) && (tokens[index].Kind != TokenKind.KW_EXCEPT && tokens[index].Kind != TokenKind.KW_FINALLY ) && (tokens[index].Kind != TokenKind.KW_END) )) break;
                             stats.Statements.Add(ParseStatement(true));
-                            ExceptKW(TokenKind.SEMI);
+                            ExpectKW(TokenKind.SEMI);
                         }
                         try_.TryStatements = stats;
                         if ((index < tokens.Count) && (tokens[index].Kind == TokenKind.KW_EXCEPT))
@@ -681,12 +681,12 @@ namespace SyntaxAnalyze
                                 var ef = new ASyntaxTree.ExceptionFilterNode();
                                 if ((index+1 < tokens.Count) && (tokens[index + 1].Kind == TokenKind.COLON))//пара переменная:тип
                                 {
-                                    ExceptKW(TokenKind.STRING_IDENT);
+                                    ExpectKW(TokenKind.STRING_IDENT);
                                     index--;
                                     ef.ExceptionVarName = (string)tokens[index].Data;
                                     index+=2;
                                     ef.ExceptionType = ParseTypeExpression();
-                                    ExceptKW(TokenKind.KW_DO);
+                                    ExpectKW(TokenKind.KW_DO);
                                     var efs = new ASyntaxTree.StatementsNode();
                                     efs.Statements = new List<ASyntaxTree.StatementNode>();
                                     while (true)
@@ -694,7 +694,7 @@ namespace SyntaxAnalyze
                                         if (!((index < tokens.Count) && (tokens[index].Kind != TokenKind.KW_EXCEPT && tokens[index].Kind != TokenKind.KW_FINALLY) && (tokens[index].Kind != TokenKind.KW_END))) break;
                                         if ((tokens[index].Kind == TokenKind.STRING_IDENT) && (((string)tokens[index].Data).ToLower() == "on") && (index + 2 < tokens.Count) && (tokens[index + 2].Kind == TokenKind.COLON)) break; //следующий фильтр: on <имя>:
                                         efs.Statements.Add(ParseStatement(true));
-                                        ExceptKW(TokenKind.SEMI);
+                                        ExpectKW(TokenKind.SEMI);
                                     }
                                     ef.Body = efs;
                                     
@@ -712,11 +712,11 @@ namespace SyntaxAnalyze
                             {
                                 if (!((index < tokens.Count) && (tokens[index].Kind != TokenKind.KW_END))) break;
                                 fs.Statements.Add(ParseStatement(true));
-                                ExceptKW(TokenKind.SEMI);
+                                ExpectKW(TokenKind.SEMI);
                             }
                             try_.FinallyStatements = fs;
                         }
-                        ExceptKW(TokenKind.KW_END);
+                        ExpectKW(TokenKind.KW_END);
                         ret = try_;
                         break;
                     }
@@ -856,21 +856,21 @@ namespace SyntaxAnalyze
                 SyntaxTree = new ASyntaxTree.ProgramTree();
                 if (tokens[index].Kind == TokenKind.STRING_IDENT)
                     ((ASyntaxTree.ProgramTree)SyntaxTree).ProgramName = this.ParseIdent().ToString();
-                this.ExceptKW(TokenKind.SEMI);
+                this.ExpectKW(TokenKind.SEMI);
             }
             else if (tokens[index].Kind == TokenKind.KW_UNIT) //if UNIT
             {
                 index++;
                 SyntaxTree = new ASyntaxTree.UnitTree();
                 ((ASyntaxTree.UnitTree)SyntaxTree).UnitName = this.ParseIdent().ToString();
-                this.ExceptKW(TokenKind.SEMI);
+                this.ExpectKW(TokenKind.SEMI);
             }
             else if (tokens[index].Kind == TokenKind.KW_LIBRARY) //if LIBRARY
             {
                 index++;
                 SyntaxTree = new ASyntaxTree.LibraryTree();
                 ((ASyntaxTree.LibraryTree)SyntaxTree).LibraryName = this.ParseIdent().ToString();
-                this.ExceptKW(TokenKind.SEMI);
+                this.ExpectKW(TokenKind.SEMI);
             }
             else
                 SyntaxTree = new ASyntaxTree.ProgramTree(); ;
@@ -906,7 +906,7 @@ namespace SyntaxAnalyze
                         else SyntaxTree.Generic_Uses.Add(ident);
                         if (tokens[index].Kind == TokenKind.COMMA) index++; else break;
                     }
-                    this.ExceptKW(TokenKind.SEMI);
+                    this.ExpectKW(TokenKind.SEMI);
                 }
                 else if ((tokens[index].Kind == TokenKind.KW_VAR) && (tokens[index + 1].Kind == TokenKind.STRING_IDENT) && (tokens[index + 2].Kind == TokenKind.COLON))
                 {// VAR main_var1,main_var2,... : int;
@@ -919,7 +919,7 @@ namespace SyntaxAnalyze
                         index += 2;
                         GlobVar.Expr = ParseTypeExpression();
                         SyntaxTree.Generic_Vars.Add(GlobVar);
-                        this.ExceptKW(TokenKind.SEMI);
+                        this.ExpectKW(TokenKind.SEMI);
                     }
                 }
                 else if (tokens[index].Kind == TokenKind.KW_TYPE)
@@ -933,7 +933,7 @@ namespace SyntaxAnalyze
                         index += 2;
                         Types.Expr = ParseTypeExpression();
                         SyntaxTree.Generic_Types.Add(Types);
-                        this.ExceptKW(TokenKind.SEMI);
+                        this.ExpectKW(TokenKind.SEMI);
                     }
                 }
                 else if (tokens[index].Kind == TokenKind.KW_CONST)
@@ -947,7 +947,7 @@ namespace SyntaxAnalyze
                         index += 2;
                         Consts.Expr = ParseExpression();
                         SyntaxTree.Generic_Const.Add(Consts);
-                        this.ExceptKW(TokenKind.SEMI);
+                        this.ExpectKW(TokenKind.SEMI);
                     }
                 }
                 else if ((tokens[index].Kind == TokenKind.KW_PROCEDURE) || (tokens[index].Kind == TokenKind.KW_FUNCTION))
@@ -978,10 +978,10 @@ namespace SyntaxAnalyze
                     ASyntaxTree.TypeExpression funcret = null;
                     if (isFunction)
                     {
-                        this.ExceptKW(TokenKind.COLON);
+                        this.ExpectKW(TokenKind.COLON);
                         funcret = ParseTypeExpression();
                     }
-                    this.ExceptKW(TokenKind.SEMI);
+                    this.ExpectKW(TokenKind.SEMI);
                     ASyntaxTree.FunctionNode fn;
                     if ((tokens[index].Kind == TokenKind.STRING_IDENT) && (((string)tokens[index].Data).ToLower() == "external"))
                     {
@@ -1018,7 +1018,7 @@ namespace SyntaxAnalyze
                         fn.IsFunction = isFunction;
                         ((ASyntaxTree.NetFunctionNode)fn).Body = ParseStatement(true);
                     }
-                    this.ExceptKW(TokenKind.SEMI);
+                    this.ExpectKW(TokenKind.SEMI);
                     SyntaxTree.Generic_Functions.Add(fn);
                 }
                 else
@@ -1030,10 +1030,10 @@ namespace SyntaxAnalyze
                         {
                             if (!((index < tokens.Count) && (tokens[index].Kind != TokenKind.KW_END))) break;
                             SyntaxTree.MainFunction.Statements.Add(ParseStatement(true));
-                            ExceptKW(TokenKind.SEMI);
+                            ExpectKW(TokenKind.SEMI);
                         }
                         index++;
-                        ExceptKW(TokenKind.DOT);
+                        ExpectKW(TokenKind.DOT);
                         break;
                     }
                     else
@@ -1044,7 +1044,7 @@ namespace SyntaxAnalyze
                             {
                                 if (!(index < tokens.Count)) break;
                                 SyntaxTree.MainFunction.Statements.Add(ParseStatement(true));
-                                ExceptKW(TokenKind.SEMI);
+                                ExpectKW(TokenKind.SEMI);
                             }
                             break;
                         }

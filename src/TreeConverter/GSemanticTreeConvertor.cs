@@ -38,10 +38,10 @@ namespace TreeConverter
             Initialize();
         }
 
-        public GConverter(ProgramNode Prog, GetSyntaxTreeProc GetSyntaxTree, bool Recourse)
+        public GConverter(ProgramNode Prog, GetSyntaxTreeProc GetSyntaxTree, bool Recursive)
 		{
             Initialize();
-			if (!Recourse)
+			if (!Recursive)
 			{
 				TreeConverter.Types = new Dictionary<string, Type>();
 				TreeConverter.Assemblies = new List<Assembly>();
