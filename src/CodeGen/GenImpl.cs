@@ -295,7 +295,6 @@ namespace CodeGen
 
         internal void GenExpr(SExprNode Expr, params Type[] ExpectedTypes)
         {
-            Type[] my_ExpectedTypes = ExpectedTypes.Clone() as Type[];
             if (Expr is SStringLiteral)
                 Emitter.Emit(OpCodes.Ldstr, (Expr as SStringLiteral).Value);
             else if (Expr is SCostantNullNode)
@@ -400,24 +399,24 @@ namespace CodeGen
                 Emitter.Emit(OpCodes.Newobj, NewObj.ConstInfo);
             }
             else if (Expr is SActionNode)
-                GenActionExprNode((Expr as SActionNode), my_ExpectedTypes);
+                GenActionExprNode((Expr as SActionNode), ExpectedTypes);
             else
                 throw new Exception("не знаю как сгенерировать след. выражение типа " + Expr.GetType().ToString());
 
 
 
-            foreach (Type tp in my_ExpectedTypes)
+            foreach (Type tp in ExpectedTypes)
             {
                 if (Expr._Type.IsSubclassOf(tp))
                     return;
             }
-            if (Array.IndexOf(my_ExpectedTypes, Expr._Type) == -1)
-                if (Array.IndexOf(my_ExpectedTypes, typeof(string)) != -1 && Expr._Type != typeof(string))
+            if (Array.IndexOf(ExpectedTypes, Expr._Type) == -1)
+                if (Array.IndexOf(ExpectedTypes, typeof(string)) != -1 && Expr._Type != typeof(string))
                     return;
-                else if (Array.IndexOf(my_ExpectedTypes, typeof(double)) != -1 && Expr._Type == typeof(System.Int32))
+                else if (Array.IndexOf(ExpectedTypes, typeof(double)) != -1 && Expr._Type == typeof(System.Int32))
                     Emitter.Emit(OpCodes.Conv_R8);
                 else
-                    throw new Exception("Нельзя преобразовать тип " + Expr._Type.Name + " к  " + my_ExpectedTypes.ArrayToStr<Type>(","));
+                    throw new Exception("Нельзя преобразовать тип " + Expr._Type.Name + " к  " + ExpectedTypes.ArrayToStr<Type>(","));
         }
 
         internal void Store(String Name, Type _type)
