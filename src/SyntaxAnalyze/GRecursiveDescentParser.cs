@@ -118,12 +118,6 @@ namespace SyntaxAnalyze
 
             public class OperatorGrouper
             {
-                public ExpressionStructurer Owner;
-
-                public OperatorGrouper(ExpressionStructurer owner)
-                {
-                    Owner = owner;
-                }
                 public static void ProcessExpressionNode(GParser parser, ExpressionStructurer owner, ref ASyntaxTree.ExpressionsNode ExprNode, int i, bool Unar)
                 {
                     (ExprNode.Nodes[i] as ASyntaxTree.ExpressionsNode).Nodes = new List<ASyntaxTree.ExpressionNode>();

@@ -1364,13 +1364,6 @@ namespace TreeConverter
 
             public class AssemblyFileLoader
             {
-                public AssemblyLoader Owner;
-
-                public AssemblyFileLoader(AssemblyLoader a)
-                {
-                    this.Owner = a;
-                }
-
                 public static Assembly SafelyAssemblyLoad(GConverter converter, AssemblyLoader loader, String path)
                 {
                     Assembly Result;
